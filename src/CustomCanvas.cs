@@ -1,0 +1,7 @@
+/// <summary>
+/// EntrypointCanvas is value 0, making it this enum's default value.
+/// </summary>
+public enum CustomCanvas
+{
+    EntrypointCanvas, DataPlayCanvas, DataSendCanvas, CalibrationCanvas
+}

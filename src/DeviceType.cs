@@ -1,0 +1,7 @@
+/// <summary>
+/// VIVE is value 0, making it the default device type.
+/// </summary>
+public enum DeviceType
+{
+    VIVE, VIVE_PRO
+}
