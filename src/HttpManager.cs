@@ -9,16 +9,12 @@ using UnityEngine;
 using UnityEngine.Networking;
 using PublicScripts.Store; 
 using PublicScripts.Model; 
-using PublicScripts.Model.Response; 
 using PublicScripts.Utils;
 #if UNITY_STANDALONE_WIN
 using System.Diagnostics;
 #endif
-using PublicScripts.Model.Enum;
 using PublicScripts.Store;
 using PublicScripts.Model;
-using PublicScripts.Model.Request;
-using ConfigurationPage = ExperimentSceneScripts.ConfigurationPage;
 using Debug = UnityEngine.Debug;
 
 public class HttpManager : PublicScripts.MonoBehaviourWrapper {

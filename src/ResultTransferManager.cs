@@ -5,12 +5,10 @@ using ExperimentSceneScripts.ViewModel;
 using UnityEngine;
 using UnityEngine.Networking;
 using PublicScripts.Store;
-using ExperimentSceneScripts.Store;
 using PublicScripts.Utils;
 #if UNITY_STANDALONE_WIN
 using System.Diagnostics;
 #endif
-using PublicScripts.Model.Request;
 using PublicScripts.Store;
 using PublicScripts.Model;
 using Debug = UnityEngine.Debug;

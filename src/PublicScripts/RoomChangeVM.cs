@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using PublicScripts.Store;
-using PublicScripts.CanvasManager.UseCase;
 using PublicScripts.Model;
 using CalibrationSceneScripts.ViewModel;
 

@@ -60,7 +60,7 @@ namespace PublicScripts
         /// Runs the broadcast in UniRx's main-thread update loop so callers on other threads can
         /// safely touch Unity objects.
         /// </summary>
-        public void mainThreadNotify(String notifyString, object data1, object data2 = null, object data3 = null)
+        public void mainThreadNotify(String notifyString, object data1 = null, object data2 = null, object data3 = null)
         {
             MainThreadDispatcher.StartUpdateMicroCoroutine(main_notify(notifyString, data1, data2, data3));
         }

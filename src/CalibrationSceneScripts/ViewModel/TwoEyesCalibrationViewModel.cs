@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using PublicScripts.Store;
 using ExperimentSceneScripts;
 using PublicScripts.Utils;
-using PluginParams;
+using static PluginParams;
 using CalibrationSceneScripts.Utils;
 
 namespace CalibrationSceneScripts.ViewModel

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ExperimentSceneScripts.DTO;
-using PublicScripts.DTO;
-using ExperimentSceneScripts.Service;
 using UnityEngine;
 using PublicScripts.Utils;
 using UnityEngine.Networking;

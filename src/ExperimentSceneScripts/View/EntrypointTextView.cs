@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using ExperimentSceneScripts.ViewModel;
-using ExperimentSceneScripts.Model;
 
 namespace ExperimentSceneScripts.View
 {

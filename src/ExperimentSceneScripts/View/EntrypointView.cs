@@ -1,6 +1,5 @@
 using UnityEngine;
 using ExperimentSceneScripts.ViewModel;
-using ExperimentSceneScripts.Model;
 
 namespace ExperimentSceneScripts.View
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using ExperimentSceneScripts.ViewModel;
-using ExperimentSceneScripts.Model;
 using ExperimentSceneScripts.Utils;
 using RenderHeads.Media.AVProVideo;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ExperimentSceneScripts.ViewModel;
-using ExperimentSceneScripts.Model;
 using UnityEngine.Video;
 using RenderHeads.Media.AVProVideo;
 

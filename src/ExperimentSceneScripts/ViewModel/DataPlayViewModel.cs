@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using ExperimentSceneScripts.Model;
 using ExperimentSceneScripts.Utils;
 using PublicScripts.Store;
 using UniRx;

@@ -254,9 +254,9 @@ namespace ExperimentSceneScripts.ViewModel
 
         private bool isPlayScenario()
         {
-            // This relies on the order of ViewStatusType: every status at or after ScenarioReady
+            // This relies on the order of ViewStatus: every status at or after ScenarioReady
             // counts as playing.
-            if ((int)ViewStatusStore.Instance.getStatus() >= (int)ViewStatusType.ScenarioReady)
+            if ((int)ViewStatusStore.Instance.getStatus() >= (int)ViewStatus.ScenarioReady)
             {
                 return true;
             }

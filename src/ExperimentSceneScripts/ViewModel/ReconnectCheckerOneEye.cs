@@ -1,5 +1,5 @@
 using Model;
-using PluginParams;
+using static PluginParams;
 using PublicScripts;
 using PublicScripts.Store;
 using UniRx;

@@ -1,9 +1,6 @@
-using ExperimentSceneScripts.Service;
 using ExperimentSceneScripts.Utils;
-using PublicScripts.DTO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Vectrosity;
 
 namespace ExperimentSceneScripts.ViewModel
 {

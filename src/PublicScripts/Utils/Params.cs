@@ -26,8 +26,8 @@ namespace PublicScripts.Utils {
         /// Defaults to the production addresses so any code that runs before InitParams.Awake still
         /// gets a usable server.
         /// </summary>
-        public static string serverAddress = PROD_SERVER_ADDRESS;
-        public static string socketUrlAddress = PROD_SERVER_SOCKET_ADDRESS;
+        public static string serverAddress = System.Environment.GetEnvironmentVariable("EXP_SERVER") ?? PROD_SERVER_ADDRESS;
+        public static string socketUrlAddress = System.Environment.GetEnvironmentVariable("EXP_SERVER") ?? PROD_SERVER_SOCKET_ADDRESS;
 
         public static TestCircleType testType = TestCircleType.TYPE_MANY_CIRCLES;
 

@@ -1,0 +1,15 @@
+// Stand-in for UniRx's Unit: the value-less signal that Subject<Unit> and UpdateAsObservable carry.
+using System;
+
+namespace UniRx
+{
+    public struct Unit : IEquatable<Unit>
+    {
+        public static readonly Unit Default = new Unit();
+
+        public bool Equals(Unit other) => true;
+        public override bool Equals(object obj) => obj is Unit;
+        public override int GetHashCode() => 0;
+        public override string ToString() => "()";
+    }
+}
