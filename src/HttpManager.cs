@@ -278,7 +278,7 @@ public class HttpManager : PublicScripts.MonoBehaviourWrapper {
             float progress = www.downloadProgress;
             progress = Mathf.Max(0, progress);
             string progressguage = Math.Truncate(progress * 100).ToString();
-            entrypointViewModel.dataProgress(seq, totalSeq,progressguage);
+            entrypointViewModel.dataProgress(seq + 1, totalSeq,progressguage);
             yield return new WaitForSeconds(0.25f);
         }
     }
