@@ -1,7 +1,9 @@
-// Stand-in for the Socket.IO client's Socket as the app imports it: hands on to the
+// Stand-in for the Socket.IO client's Socket under the namespace the app imports: hands on to the
 // SocketIoClientDotNet package's socket. Handlers run on the package's threads; an event's first
 // argument is handed on as the package gives it (a JSON object's ToString is its JSON text).
+// Disconnect fires the disconnect handlers before it returns (the package does so).
 using System;
+using UnityEngine;
 using Sio = Quobject.SocketIoClientDotNet.Client;
 
 namespace Socket.Quobject.SocketIoClientDotNet.Client
@@ -12,22 +14,49 @@ namespace Socket.Quobject.SocketIoClientDotNet.Client
         public static readonly string EVENT_DISCONNECT = Sio.Socket.EVENT_DISCONNECT;
         public static readonly string EVENT_CONNECT_ERROR = Sio.Socket.EVENT_CONNECT_ERROR;
 
+        // Timed-out connects (see IO.Socket) retried without telling the app's connect_error
+        // handlers.
+        private const int SilentTimeouts = 3;
+
         private readonly Sio.Socket socket;
+        private int timeouts;
 
         internal Socket(Sio.Socket socket)
         {
             this.socket = socket;
+            // Registered before the app's handlers, so they see the count of this attempt.
+            socket.On(EVENT_CONNECT, () => timeouts = 0);
+            socket.On(EVENT_CONNECT_ERROR, (object error) =>
+            {
+                if (IsTimeout(error) && ++timeouts <= SilentTimeouts)
+                {
+                    Debug.Log("[Socket.IO] connect timed out, trying again");
+                }
+            });
         }
 
-        public Socket On(string eventName, Action fn)
-        {
-            socket.On(eventName, fn);
-            return this;
-        }
+        public Socket On(string eventName, Action fn) => On(eventName, _ => fn());
 
         public Socket On(string eventName, Action<object> fn)
         {
-            socket.On(eventName, fn);
+            bool connectError = eventName == EVENT_CONNECT_ERROR;
+            socket.On(eventName, (object arg) =>
+            {
+                if (connectError && IsTimeout(arg) && timeouts <= SilentTimeouts)
+                {
+                    return;
+                }
+                try
+                {
+                    fn(arg);
+                }
+                catch (Exception e)
+                {
+                    // The package swallows a handler's exception without a word.
+                    Debug.LogException(e);
+                    throw;
+                }
+            });
             return this;
         }
 
@@ -42,5 +71,7 @@ namespace Socket.Quobject.SocketIoClientDotNet.Client
             socket.Disconnect();
             return this;
         }
+
+        private static bool IsTimeout(object error) => error is Exception e && e.Message == "timeout";
     }
 }
