@@ -16,7 +16,7 @@ internal sealed class EyeTrackerDevice
     private const int ReportMs = 1000;      // stream-check period
     private const int DetectMs = 200;       // from startCalibration to the first target
     private const int ProgressMs = 100;     // progress callbacks while collecting
-    private const int CollectMs = 500;      // collection time at one target
+    private const int CollectMs = 300;      // collection time at one target
     private const int Targets = 9;
     private const int SlotCount = 5;        // slots 1..5; 0 = none yet
     private const double CirclePeriodMs = 16000;
@@ -378,6 +378,19 @@ internal sealed class EyeTrackerDevice
         collected[1].Clear();
     }
 
+    private static bool OfDestroyed(object item)
+    {
+        if (item is System.Runtime.CompilerServices.ITuple pair)
+        {
+            for (int i = 0; i < pair.Length; i++)
+            {
+                if (OfDestroyed(pair[i])) return true;
+            }
+            return false;
+        }
+        return item is Delegate d && d.Target is UnityEngine.Object o && o == null;
+    }
+
     private static (float, float) Fit(List<(double u, double t)> points)
     {
         double n = points.Count, su = 0, st = 0, suu = 0, sut = 0;
@@ -401,13 +414,20 @@ internal sealed class EyeTrackerDevice
     }
 
     // Calls each callback of a snapshot of the list, so callbacks may add or remove callbacks; one
-    // that throws is logged and the others still run.
+    // that throws is logged and the others still run. A callback of a destroyed object is taken
+    // away instead: its scene is gone, and after Engine.Reset (a new start of the app) the last
+    // start's objects must not be called.
     private void Each<T>(List<T> list, Action<T> call)
     {
         T[] snapshot;
         lock (gate) snapshot = list.ToArray();
         foreach (T item in snapshot)
         {
+            if (OfDestroyed(item))
+            {
+                Remove(list, item);
+                continue;
+            }
             try
             {
                 call(item);

@@ -1,5 +1,6 @@
 using System;
 using UniRx;
+using UnityEngine;
 
 namespace PublicScripts.Store
 {
@@ -51,7 +52,7 @@ namespace PublicScripts.Store
 
         /// <summary>
         /// May run off the main thread. The eye-type property is read before the report goes out,
-        /// since EyeDataStore.setEyeType throws until it exists.
+        /// since EyeDataStore.setEyeType throws until it exists; the eye type it sets is logged.
         /// </summary>
         private void onFirstStreamCheck(bool isLeftStreaming, bool isRightStreaming)
         {
@@ -62,8 +63,12 @@ namespace PublicScripts.Store
             }
             gazeClient.removeStreamCheckCallback(onFirstStreamCheck);
 
-            _ = Singleton<EyeDataStore>.Instance.eyeTypeAsObservable;
+            var eyeDataStore = Singleton<EyeDataStore>.Instance;
+            _ = eyeDataStore.eyeTypeAsObservable;
             onStreaming(isLeftStreaming, isRightStreaming);
+            string oneEye = !eyeDataStore.isOneEye() ? "" : eyeDataStore.isOnlyRightEyeActive() ? " (Right)" : " (Left)";
+            Debug.Log("[GazePluginClientStore] streaming left:" + isLeftStreaming + " right:" + isRightStreaming
+                + " -> eye type : " + eyeDataStore.getEyeType() + oneEye);
         }
 
         public IObservable<Tuple<bool, bool>> bothGazeStramingAsObservable => bothGazeStraming;
