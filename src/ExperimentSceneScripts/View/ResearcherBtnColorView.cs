@@ -127,12 +127,12 @@ namespace ExperimentSceneScripts.View
         {
             // This takes the first Text in the children, so a button with several labels only gets
             // its first one recolored.
-            btn.GetComponentInChildren<Text>().color = Color.black;
+            btn.GetComponentInChildren<Text>(true).color = Color.black;
         }
         
         void setBtnTextColorWhite(Button btn)
         {
-            btn.GetComponentInChildren<Text>().color = Color.white;
+            btn.GetComponentInChildren<Text>(true).color = Color.white;
         }
 
         void setTextFieldUnderLineColor(InputField field, Color c)
@@ -159,11 +159,11 @@ namespace ExperimentSceneScripts.View
             colorPickerVM = findGameObject<ColorPickerVM>();
             addListener(colorPickerVM);
             
-            // This view registers with four view models but holds their references without using
-            // them elsewhere.
+            // This view registers with five view models but holds their references without using
+            // them elsewhere; the calibration-result toggle's colours come from the fifth.
             roomChangeVM = findGameObject < RoomChangeVM>();
             addListener(roomChangeVM);
-
+            addListener(findGameObject<CalibrationResultVM>());
         }
     }
 }

@@ -98,8 +98,8 @@ namespace ExperimentSceneScripts.View
         
         void setTextAtBtnChild(Button btn, string text)
         {
-            // Only the first Text found in the children receives the label.
-            btn.GetComponentInChildren<Text>().text = text;
+            // Only the first Text found in the children receives the label, on a hidden button too.
+            btn.GetComponentInChildren<Text>(true).text = text;
         }
 
         public override void initViewModel()
@@ -116,7 +116,7 @@ namespace ExperimentSceneScripts.View
             roomChangeVM = findGameObject < RoomChangeVM>();
             addListener(roomChangeVM);
 
-            // CalibrationResultVM is extra here compared with the color view, so
+            // CalibrationResultVM is registered too, as in the color view, so
             // calibration-result notifications can reach this view too.
             calibrationResultVM = findGameObject<CalibrationResultVM>();
             addListener(calibrationResultVM);
