@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The researcher panel (ResearcherScene), driven by the host's input and read from its print.</summary>
+    public class ResearcherTests
+    {
+        /// <summary>The printed row of a visible object and, for a button, its label: "" when not shown.</summary>
+        private static string Row(string name)
+        {
+            var lines = App.Ui().Split('\n');
+            var i = Array.FindIndex(lines, l => l.Contains($" {name} "));
+            if (i < 0)
+            {
+                return "";
+            }
+            var label = i + 1 < lines.Length && lines[i + 1].TrimStart().StartsWith("text Text ") ? lines[i + 1].Trim() : "";
+            return lines[i].Trim() + " | " + label;
+        }
+
+        private static bool Shows(string name, params string[] parts) => parts.All(Row(name).Contains);
+
+        private const string Blue = "normal=#42ADD9FF", Red = "normal=#D63232FF", White = "normal=#FCFCFCFF";
+
+        [Fact]
+        public void SettingsButtonsShowAndHideThePanel()
+        {
+            using var server = new StubServer();
+            App.Start(server);
+            Assert.True(App.RunUntil(() => Shows("SettingOpenBtn"), 5));
+            Assert.Equal("", Row("SettingPanel"));
+
+            App.Input("click SettingOpenBtn");
+            Assert.True(Shows("SettingPanel") && Shows("SettingCloseBtn") && Shows("appStatusExportBtn"));
+            Assert.Equal("", Row("SettingOpenBtn"));
+
+            App.Input("click SettingCloseBtn");
+            Assert.True(Shows("SettingOpenBtn"));
+            Assert.Equal("", Row("SettingPanel") + Row("SettingCloseBtn"));
+        }
+
+        [Fact]
+        public void PanelShowsIndicatorsAndTheOverlayOfExportedOnes()
+        {
+            using var server = new StubServer();
+            App.Start(server, eyes: "left");
+            Assert.True(App.RunUntil(() => Shows("leftGazeStreamingStatusBtn", Blue, "\"ON\"") && Shows("rightGazeStreamingStatusBtn", Red, "\"OFF\""), 5),
+                App.Ui());
+            Assert.True(Shows("leftEyeTrackingStatusBtn", Blue) && Shows("rightEyeTrackingStatusBtn", Red));
+
+            // Exported indicators appear on the overlay; the remove button fades in on hover and out on leaving.
+            App.Input("click SettingOpenBtn");
+            App.Input("click appStatusExportBtn");
+            App.Input("click drawPointExportBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusExportBtn", Blue, "sprite=white_check") && Shows("drawPointStatusExternalBtn", White, "\"None\""), 2));
+            var status = Row("appStatusBtn").Split('"')[1];
+            Assert.True(Shows("appStatusExternalBtn", $"\"{status}\""), App.Ui());
+            Assert.True(Shows("drawPointExportBtn", Blue) && Shows("leftGazeStreamingExportBtn", White, "sprite=white_minus"));
+            Assert.Equal("", Row("externalGroupRemoveBtn"));
+            App.Run(0.3); // the fade-out that hides the remove button at start is over
+            App.Input("enter externalButtonGroup");
+            Assert.True(App.RunUntil(() => Shows("externalGroupRemoveBtn", "image=#FFFFFFFF sprite=white_x"), 2));
+            App.Input("exit externalButtonGroup");
+            Assert.True(App.RunUntil(() => Row("externalGroupRemoveBtn") == "", 2));
+
+            // The remove button hides the overlay and shows it again; un-exporting takes one off.
+            App.Input("enter externalButtonGroup");
+            App.Input("click externalGroupRemoveBtn");
+            Assert.True(App.RunUntil(() => Row("appStatusExternalBtn") == "" && Shows("externalGroupRemoveBtn", "sprite=white_minus"), 2));
+            App.Input("click externalGroupRemoveBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusExternalBtn") && Shows("externalGroupRemoveBtn", "sprite=white_x"), 2));
+            App.Input("click appStatusExportBtn");
+            Assert.True(App.RunUntil(() => Row("appStatusExternalBtn") == "" && Shows("drawPointStatusExternalBtn"), 2));
+        }
+    }
+}
