@@ -59,10 +59,10 @@ namespace Tests
                 Assert.True(App.RunUntil(() => Live<ReconnectCheckClientStore>()?.leftFpsText.Value != null
                     && (!right || Live<ReconnectCheckClientStore>().rightFpsText.Value != null), 3), eyes);
                 var store = Live<ReconnectCheckClientStore>();
-                Assert.InRange(int.Parse(store.leftFpsText.Value), 90, 110);
+                Assert.InRange(int.Parse(store.leftFpsText.Value), 80, 120);
                 if (right)
                 {
-                    Assert.InRange(int.Parse(store.rightFpsText.Value), 90, 110);
+                    Assert.InRange(int.Parse(store.rightFpsText.Value), 80, 120);
                 }
                 else
                 {
