@@ -48,13 +48,19 @@ namespace PublicScripts
         private void initObservableViewStatus()
         {
             // A view status of EvaluationReady loads the evaluation scene from any scene,
-            // independent of the buttons.
+            // independent of the buttons; CalibrationFinished (a scenario's calibration) goes back
+            // to the experiment.
             Singleton<ViewStatusStore>.Instance.status
                 .Where(status=>status.Equals(ViewStatus.EvaluationReady))
                 .ObserveOnMainThread()
                 .Subscribe(_=>{
                     Singleton<SceneStore>.Instance.LoadScene(SceneList.EvaluationScene);
                 }).AddTo(this.gameObject);
+            Singleton<ViewStatusStore>.Instance.status
+                .Where(status=>status.Equals(ViewStatus.CalibrationFinished))
+                .ObserveOnMainThread()
+                .Subscribe(_=>Singleton<SceneStore>.Instance.LoadScene(SceneList.ExperimentScene))
+                .AddTo(this.gameObject);
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. Not a Unity API: the host program drives it. It keeps the live
 // objects, runs the lifecycle messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate,
-// OnDisable, OnDestroy, OnApplicationQuit), coroutines, scene loads, registered prefabs, work posted
-// from other threads, and reads the settings (environment variables).
+// OnDisable, OnDestroy, OnApplicationQuit), coroutines, animators, scene loads and unloads, registered
+// prefabs, work posted from other threads, and reads the settings (environment variables).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -21,6 +21,7 @@ namespace UnityEngine
         private static readonly List<Object> toDestroy = new List<Object>();
         private static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         private static readonly List<(string name, LoadSceneMode mode)> pendingLoads = new List<(string, LoadSceneMode)>();
+        private static readonly List<string> pendingUnloads = new List<string>();
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
         private static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
@@ -66,6 +67,7 @@ namespace UnityEngine
             coroutines.Clear();
             toDestroy.Clear();
             pendingLoads.Clear();
+            pendingUnloads.Clear();
             LoadedScenes.Clear();
             while (posted.TryDequeue(out _))
             {
@@ -331,6 +333,18 @@ namespace UnityEngine
 
         internal static void QueueLoad(string name, LoadSceneMode mode) => pendingLoads.Add((name, mode));
 
+        internal static void QueueUnload(string name) => pendingUnloads.Add(name);
+
+        /// <summary>Destroys the scene's own root objects (not those kept on load) and forgets the scene.</summary>
+        private static void UnloadNow(string name)
+        {
+            foreach (var go in objects.Where(g => g.transform.parent == null && !g.keepOnLoad && g.scene.name == name).ToList())
+            {
+                DestroyNow(go);
+            }
+            LoadedScenes.RemoveAll(s => s.name == name);
+        }
+
         private static void LoadNow(string name, LoadSceneMode mode)
         {
             if (!scenes.TryGetValue(name, out var build))
@@ -409,6 +423,9 @@ namespace UnityEngine
                     Debug.LogException(e);
                 }
             }
+            var unloads = pendingUnloads.ToList();
+            pendingUnloads.Clear();
+            unloads.ForEach(UnloadNow);
             var loads = pendingLoads.ToList();
             pendingLoads.Clear();
             foreach (var (name, mode) in loads)
@@ -438,6 +455,13 @@ namespace UnityEngine
                 co.Resume();
             }
             coroutines.RemoveAll(c => c.done);
+            foreach (Animator animator in FindActive(typeof(Animator)).ToList())
+            {
+                if (animator.enabled)
+                {
+                    animator.Tick();
+                }
+            }
             foreach (var mb in Live().Where(m => m.started).ToList())
             {
                 if (mb.isActiveAndEnabled)

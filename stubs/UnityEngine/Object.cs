@@ -98,7 +98,8 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            scene = Engine.BuildingScene;
+            // Made outside a scene load, it belongs to the active scene (the first loaded), as in Unity.
+            scene = Engine.BuildingScene.name != null ? Engine.BuildingScene : Engine.LoadedScenes.FirstOrDefault();
             AttachTransform(components.Any(c => typeof(RectTransform).IsAssignableFrom(c)) ? new RectTransform() : new Transform());
             Engine.Register(this);
             foreach (var c in components.Where(c => !typeof(Transform).IsAssignableFrom(c)))

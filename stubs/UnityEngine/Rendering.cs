@@ -331,7 +331,8 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { stateName = currentState };
 
-        private void Update()
+        /// <summary>Advances the current state's clip; the engine calls it each frame for enabled animators.</summary>
+        internal void Tick()
         {
             if (!clips.TryGetValue(currentState, out var clip))
             {

@@ -404,6 +404,13 @@ namespace UnityEngine.SceneManagement
         /// <summary>The load completes at the start of the next frame, as in Unity.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Engine.QueueLoad(sceneName, mode);
 
+        /// <summary>The scene's objects go at the start of the next frame, before that frame's loads.</summary>
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            Engine.QueueUnload(sceneName);
+            return new AsyncOperation();
+        }
+
         public static Scene GetActiveScene() => Engine.LoadedScenes.FirstOrDefault();
 
         public static int sceneCount => Engine.LoadedScenes.Count;

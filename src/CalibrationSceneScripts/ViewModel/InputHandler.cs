@@ -6,8 +6,8 @@ using UnityEngine;
 namespace CalibrationSceneScripts.ViewModel
 {
     /// <summary>
-    /// The static list is shared by every handler; the controller only forwards clicks to the first
-    /// registered entry.
+    /// The static list is shared by every handler; the controller forwards trigger clicks to every
+    /// live entry and pad clicks to the first.
     /// </summary>
     public abstract class InputHandler : PublicScripts.ViewModel
     {

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace CalibrationSceneScripts.ViewModel
 {
     /// <summary>
-    /// Bridges SteamVR controller release events to the first registered InputHandler; with none
+    /// Bridges SteamVR controller release events to the registered InputHandlers: the pad to the
+    /// first, the trigger to every live one (each acts only for its own eye type); with none
     /// registered the click is dropped.
     /// </summary>
     [RequireComponent(typeof(SteamVR_TrackedController))]
@@ -35,10 +36,7 @@ namespace CalibrationSceneScripts.ViewModel
        private void HandleTriggerClicked(object sender, ClickedEventArgs e)
        {
            Debug.Log("HandleTriggerClicked:size=" + InputHandler.instances.Count);
-           if (InputHandler.instances.Count > 0)
-           {
-               InputHandler.instances[0].TriggerClicked();
-           }
+           InputHandler.instances.FindAll(handler => handler != null).ForEach(handler => handler.TriggerClicked());
        }
     }
 }

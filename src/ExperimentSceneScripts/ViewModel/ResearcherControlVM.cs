@@ -56,8 +56,9 @@ namespace ExperimentSceneScripts.ViewModel
         }
         
         /// <summary>
-        /// Calibration toggles: from ScenarioReady it enters CalibrationCanvasViewOnReady, and from
-        /// calibration it returns to ScenarioReady.
+        /// Calibration toggles: from ScenarioReady it opens the calibration scene as the admin's
+        /// calibration (CalibrationCanvasViewOnReady), and from calibration it returns to
+        /// ScenarioReady.
         /// </summary>
         public void onClickCalibrateBtn()
         {
@@ -71,7 +72,9 @@ namespace ExperimentSceneScripts.ViewModel
                 }
                 else
                 {
+                    Singleton<CalibrationStartTypeStore>.Instance.setCalibrationStartType(CalibrationStartType.AdminBtn);
                     Singleton<ViewStatusStore>.Instance.setStatus(ViewStatus.CalibrationCanvasViewOnReady);
+                    Singleton<SceneStore>.Instance.LoadScene(PublicScripts.Model.SceneList.CalibrationScene);
                 }
             }
         }

@@ -8,7 +8,8 @@ namespace PublicScripts.Store
 {
     /// <summary>
     /// Switches between the experiment, calibration and evaluation scenes and holds which of them
-    /// is current. Each of those scenes loads the researcher scene beside itself.
+    /// is current. The researcher scene, loaded beside the first of them, stays through the
+    /// switches to calibration and evaluation, as its view models outlive the scenes they serve.
     /// </summary>
     public class SceneStore : Singleton<SceneStore>
     {
@@ -31,13 +32,34 @@ namespace PublicScripts.Store
         }
 
         /// <summary>
-        /// Replaces every scene but the kept stores; the load completes on the next frame, and
-        /// the current scene changes at once.
+        /// The experiment scene starts anew (it loads the researcher scene itself), unless a
+        /// scenario's calibration lies over it: that calibration is loaded beside the paused
+        /// experiment and going back only takes it away. Calibration and evaluation otherwise
+        /// replace every scene but the researcher scene. Loads complete on the next frame; the
+        /// current scene changes at once.
         /// </summary>
         public void LoadScene(SceneList scene)
         {
             currentScene.Value = scene;
-            SceneManager.LoadScene(scene.ToString(), LoadSceneMode.Single);
+            if (scene == SceneList.ExperimentScene && !isSceneLoaded(scene.ToString()))
+            {
+                SceneManager.LoadScene(scene.ToString(), LoadSceneMode.Single);
+                return;
+            }
+            bool overExperiment = scene == SceneList.ExperimentScene ||
+                                  (scene == SceneList.CalibrationScene && Singleton<CalibrationStartTypeStore>.Instance.isUseCalibration());
+            for (int i = 0; i < SceneManager.sceneCount; i++)
+            {
+                string name = SceneManager.GetSceneAt(i).name;
+                if (name != RESEARCHER_SCENE && !(overExperiment && name == SceneList.ExperimentScene.ToString()))
+                {
+                    SceneManager.UnloadSceneAsync(name);
+                }
+            }
+            if (scene != SceneList.ExperimentScene)
+            {
+                SceneManager.LoadScene(scene.ToString(), LoadSceneMode.Additive);
+            }
         }
 
         /// <summary>

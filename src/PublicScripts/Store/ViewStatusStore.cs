@@ -99,10 +99,12 @@ namespace PublicScripts.Store
 		                           this.status.Value.Equals(ViewStatus.ScenarioLoadError);
 
 		/// <summary>
-		/// CalibrationStartFail counts as calibration too, so isStatusNotCalibration is false after
+		/// From the request (CalibrationCanvasViewOnReady, before the calibration scene is up) to the
+		/// end of the run; CalibrationStartFail counts too, so isStatusNotCalibration is false after
 		/// a failed start.
 		/// </summary>
-		public bool isCalibration() => this.status.Value.Equals(ViewStatus.CalibrationCanvasViewOn) ||
+		public bool isCalibration() => this.status.Value.Equals(ViewStatus.CalibrationCanvasViewOnReady) ||
+		                               this.status.Value.Equals(ViewStatus.CalibrationCanvasViewOn) ||
 		                               this.status.Value.Equals(ViewStatus.CalibrationStartFail) ||
 		                               this.status.Value.Equals(ViewStatus.Calibrationing);
 
