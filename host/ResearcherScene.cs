@@ -20,9 +20,8 @@ namespace Host
         {
             public static void Build(Transform root)
             {
-                var control = Find<ResearcherControlVM>();
-                // FALLBACK until branch c places ResearcherControlVM (host/EyeTracker.cs); remove after merging c.
-                control ??= Obj(typeof(ResearcherControlVM).ToString(), root, typeof(ResearcherControlVM)).GetComponent<ResearcherControlVM>();
+                // Placed just before by the eye-tracker part (host/EyeTracker.cs).
+                var control = GameObject.Find(typeof(ResearcherControlVM).ToString()).GetComponent<ResearcherControlVM>();
 
                 var quickStart = Vm<QuickStartVM>(root);
                 var appStatus = Vm<AppStatusVM>(root);
@@ -108,8 +107,6 @@ namespace Host
                 appStatus.externalGroupRemoveBtn = Btn("externalGroupRemoveBtn", group, null, appStatus.onExternalAppStatusRemoveButtonClick, false);
                 appStatus.externalGroupRemoveBtn.image.sprite = Resources.Load<Sprite>("Blue UI Pack/white_x");
             }
-
-            private static T Find<T>() where T : Component => GameObject.Find(typeof(T).ToString())?.GetComponent<T>();
 
             /// <summary>A view model or view on an object named after its full type name, as findGameObject looks it up.</summary>
             private static T Vm<T>(Transform root) where T : Component => Obj(typeof(T).ToString(), root, typeof(T)).GetComponent<T>();
