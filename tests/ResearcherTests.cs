@@ -20,6 +20,9 @@ namespace Tests
             return lines[i].Trim() + " | " + label;
         }
 
+        /// <summary>The label of a visible button.</summary>
+        private static string Label(string name) => Row(name).Split(" | ")[1].Split('"').ElementAtOrDefault(1);
+
         private static bool Shows(string name, params string[] parts) => parts.All(Row(name).Contains);
 
         private const string Blue = "normal=#42ADD9FF", Red = "normal=#D63232FF", White = "normal=#FCFCFCFF";
@@ -48,15 +51,16 @@ namespace Tests
             App.Start(server, eyes: "left");
             Assert.True(App.RunUntil(() => Shows("leftGazeStreamingStatusBtn", Blue, "\"ON\"") && Shows("rightGazeStreamingStatusBtn", Red, "\"OFF\""), 5),
                 App.Ui());
-            Assert.True(Shows("leftEyeTrackingStatusBtn", Blue) && Shows("rightEyeTrackingStatusBtn", Red));
+            Assert.True(Shows("rightEyeTrackingStatusBtn", Red));
+            // The tracking indicator shows the camera's frames per second (the stand-in sends about 100).
+            Assert.True(App.RunUntil(() => int.TryParse(Label("leftEyeTrackingStatusBtn"), out var fps) && fps > 50, 5), App.Ui());
 
             // Exported indicators appear on the overlay; the remove button fades in on hover and out on leaving.
             App.Input("click SettingOpenBtn");
             App.Input("click appStatusExportBtn");
             App.Input("click drawPointExportBtn");
             Assert.True(App.RunUntil(() => Shows("appStatusExportBtn", Blue, "sprite=white_check") && Shows("drawPointStatusExternalBtn", White, "\"None\""), 2));
-            var status = Row("appStatusBtn").Split('"')[1];
-            Assert.True(Shows("appStatusExternalBtn", $"\"{status}\""), App.Ui());
+            Assert.True(Shows("appStatusExternalBtn", $"\"{Label("appStatusBtn")}\""), App.Ui());
             Assert.True(Shows("drawPointExportBtn", Blue) && Shows("leftGazeStreamingExportBtn", White, "sprite=white_minus"));
             Assert.Equal("", Row("externalGroupRemoveBtn"));
             App.Run(0.3); // the fade-out that hides the remove button at start is over
@@ -73,6 +77,50 @@ namespace Tests
             Assert.True(App.RunUntil(() => Shows("appStatusExternalBtn") && Shows("externalGroupRemoveBtn", "sprite=white_x"), 2));
             App.Input("click appStatusExportBtn");
             Assert.True(App.RunUntil(() => Row("appStatusExternalBtn") == "" && Shows("drawPointStatusExternalBtn"), 2));
+        }
+
+        [Fact]
+        public void SceneButtonsLoadTheirSceneAndMarkIt()
+        {
+            using var server = new StubServer();
+            App.Start(server);
+            void Current(string scene)
+            {
+                Assert.True(App.RunUntil(() => Shows($"open{scene}SceneBtn", Blue, "sprite=white_check"), 5), App.Ui());
+                foreach (var other in new[] { "Calibration", "Evaluation", "Experiment" }.Where(o => o != scene))
+                {
+                    Assert.True(Shows($"open{other}SceneBtn", White, "sprite=white_right_chevron"), App.Ui());
+                }
+            }
+            Current("Experiment");
+
+            App.Input("click openCalibrationSceneBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[CalibrationCanvas]"), 5));
+            Current("Calibration");
+            App.Input("click openEvaluationSceneBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[EvaluationCanvas]") && !App.Ui().Contains("[CalibrationCanvas]"), 5));
+            Current("Evaluation");
+            App.Input("click openExperimentSceneBtn");
+            Assert.True(App.RunUntil(() => !App.Ui().Contains("[EvaluationCanvas]") && Shows("openExperimentSceneBtn"), 5));
+            Current("Experiment");
+        }
+
+        [Fact]
+        public void CalibrationResultToggleShowsTheSlotInTheEvaluationScene()
+        {
+            using var server = new StubServer();
+            App.Start(server);
+            Assert.True(App.RunUntil(() => Shows("toggleCalibrationResultInEvaluationBtn", White, "sprite=white_minus"), 5));
+            App.Input("click toggleCalibrationResultInEvaluationBtn"); // only in the evaluation scene
+            App.Run(0.2);
+            Assert.True(Shows("toggleCalibrationResultInEvaluationBtn", White, "sprite=white_minus") && Row("calibrationResultOption") == "");
+
+            App.Input("click openEvaluationSceneBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[EvaluationCanvas]"), 5));
+            App.Input("click toggleCalibrationResultInEvaluationBtn");
+            Assert.True(App.RunUntil(() => Shows("toggleCalibrationResultInEvaluationBtn", Blue, "sprite=white_check") && Shows("calibrationResultOption"), 2), App.Ui());
+            App.Input("click toggleCalibrationResultInEvaluationBtn");
+            Assert.True(App.RunUntil(() => Shows("toggleCalibrationResultInEvaluationBtn", White, "sprite=white_minus") && Row("calibrationResultOption") == "", 2), App.Ui());
         }
     }
 }
