@@ -23,7 +23,7 @@ namespace Tests
         /// <summary>The label of a visible button.</summary>
         private static string Label(string name) => Row(name).Split(" | ")[1].Split('"').ElementAtOrDefault(1);
 
-        private static bool Shows(string name, params string[] parts) => parts.All(Row(name).Contains);
+        private static bool Shows(string name, params string[] parts) => Row(name) != "" && parts.All(Row(name).Contains);
 
         private const string Blue = "normal=#42ADD9FF", Red = "normal=#D63232FF", White = "normal=#FCFCFCFF";
 
@@ -121,6 +121,37 @@ namespace Tests
             Assert.True(App.RunUntil(() => Shows("toggleCalibrationResultInEvaluationBtn", Blue, "sprite=white_check") && Shows("calibrationResultOption"), 2), App.Ui());
             App.Input("click toggleCalibrationResultInEvaluationBtn");
             Assert.True(App.RunUntil(() => Shows("toggleCalibrationResultInEvaluationBtn", White, "sprite=white_minus") && Row("calibrationResultOption") == "", 2), App.Ui());
+        }
+
+        [Fact]
+        public void DrawPointModeAndColourShowTheGazeMarkers()
+        {
+            using var server = new StubServer();
+            App.Start(server);
+            Assert.True(App.RunUntil(() => Shows("openEvaluationSceneBtn", "sprite="), 5));
+            App.Input("click openEvaluationSceneBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[EvaluationCanvas]"), 5));
+            Assert.True(App.RunUntil(() => Row("GazePointInEvaluation") + Row("AdminGazePoint") == "", 2));
+
+            // The participant's marker, in the picked colour; the button shows the colour too.
+            App.Input("click drawPointContentNext");
+            Assert.True(App.RunUntil(() => Shows("GazePointInEvaluation", "#FFAE00FF"), 2), App.Ui());
+            App.Input("click SettingOpenBtn");
+            App.Input("color ColorPicker 0 0 1");
+            Assert.True(App.RunUntil(() => Shows("GazePointInEvaluation", "#0000FFFF") && Shows("GazePointColorButtonCircle", "normal=#0000FFE6"), 2), App.Ui());
+
+            // "Left Gaze Only Admin": the marker on the researcher's view instead.
+            Enumerable.Range(0, 3).ToList().ForEach(_ => App.Input("click drawPointContentNext"));
+            Assert.True(App.RunUntil(() => Shows("AdminGazePoint", "#0000FFFF") && Row("GazePointInEvaluation") == "", 2), App.Ui());
+
+            // A reloaded panel keeps the colour: back to the experiment, then to the evaluation again.
+            App.Input("click openExperimentSceneBtn");
+            Assert.True(App.RunUntil(() => !App.Ui().Contains("[EvaluationCanvas]") && Shows("openEvaluationSceneBtn", "sprite=white_right_chevron"), 5));
+            App.Input("click openEvaluationSceneBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[EvaluationCanvas]"), 5));
+            App.Input("click SettingOpenBtn");
+            App.Input("click drawPointContentNext");
+            Assert.True(App.RunUntil(() => Shows("GazePointInEvaluation", "#0000FFFF") && Shows("GazePointColorButtonCircle", "normal=#0000FFE6"), 2), App.Ui());
         }
     }
 }

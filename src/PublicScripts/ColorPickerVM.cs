@@ -24,8 +24,9 @@ namespace PublicScripts
         void Start()
         {
             initObservableColorPickerOnRx();
-            // The button starts with the stored colour, not the picker's.
+            // The button and the picker start with the stored colour, so a reloaded panel keeps it.
             Color target = Singleton<SelectedColorStore>.Instance.selectedColor.Value;
+            ColorPicker.color = target;
             mainThreadNotify(NotiString.SET_BUTTON_COLOR_AUTO_ON_RESEARCHER_SETTINGS, GazePointColorButtonCircle, target);
         }
 
