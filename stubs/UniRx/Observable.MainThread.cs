@@ -2,7 +2,6 @@
 // Values reach the frame loop through UnityEngine.Engine.Post, so these may be fed from any thread.
 using System;
 using System.Collections;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace UniRx
@@ -23,7 +22,9 @@ namespace UniRx
             });
 
         // Emits a value once dueTime has passed without a newer one (on the main thread); on
-        // completion a pending value is emitted at once, then the completion.
+        // completion a pending value is emitted at once, then the completion. The time is kept on
+        // the frame loop, as UniRx's main-thread scheduler does, so throttles started in one order
+        // with the same dueTime emit in that order.
         public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime)
             => Create<T>(o =>
             {
@@ -54,7 +55,7 @@ namespace UniRx
                         pending = true;
                         mine = ++generation;
                     }
-                    Task.Delay(dueTime).ContinueWith(_ => Fire(mine));
+                    Engine.Post(() => Engine.StartCoroutine(After(dueTime, () => Fire(mine))));
                 }, e =>
                 {
                     lock (gate)
@@ -82,6 +83,13 @@ namespace UniRx
                 })));
                 return life;
             });
+
+        private static IEnumerator After(TimeSpan dueTime, Action action)
+        {
+            var due = Time.realtimeSinceStartup + dueTime.TotalSeconds;
+            while (Time.realtimeSinceStartup < due) yield return null;
+            action();
+        }
 
         // A coroutine that ends when the source completes (or fails); yield it to wait for that.
         public static Coroutine StartAsCoroutine<T>(this IObservable<T> source)
