@@ -17,7 +17,8 @@ fi
 if [ ! -d "$root/stubs/server/node_modules" ]; then
   (cd "$root/stubs/server" && npm ci --no-audit --no-fund >&2)
 fi
-(cd "$root/stubs/server" && exec node server.js) > >(sed -u 's/^/[server] /') 2>&1 &
+exec 3> >(sed -u 's/^/[server] /')
+(cd "$root/stubs/server" && exec node server.js) >&3 2>&1 &
 server=$!
 trap 'kill "$server" 2>/dev/null || true' EXIT
 # Waits until the server answers, so the app's first request finds it.

@@ -2,6 +2,8 @@
 // ExperimentScene, runs the frame loop in real time until the app quits, and turns each line of
 // standard input into input (see Commands).
 using System;
+using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,12 +23,14 @@ namespace Host
         public static int Main(string[] args)
         {
             Boot();
-            Console.CancelKeyPress += (_, e) =>
-            {
-                // Closing the program: the app gets OnApplicationQuit, as when its window closes.
-                e.Cancel = true;
-                Engine.Post(Application.Quit);
-            };
+            // Closing the program (Ctrl+C, the terminal closing, kill): the app gets OnApplicationQuit,
+            // as when its window closes.
+            var signals = new[] { PosixSignal.SIGINT, PosixSignal.SIGTERM, PosixSignal.SIGHUP }.Select(s =>
+                PosixSignalRegistration.Create(s, context =>
+                {
+                    context.Cancel = true;
+                    Engine.Post(Application.Quit);
+                })).ToList();
             new Thread(ReadInput) { IsBackground = true }.Start();
             while (!Engine.QuitRequested)
             {
@@ -34,6 +38,7 @@ namespace Host
                 Thread.Sleep(10);
             }
             Console.Out.Flush();
+            signals.ForEach(r => r.Dispose());
             return 0;
         }
 
