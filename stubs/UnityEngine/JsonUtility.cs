@@ -120,6 +120,12 @@ namespace UnityEngine
                 {
                     field.SetValue(target, ReadValue(token, field.FieldType, field.GetValue(target)));
                 }
+                else if (field.GetValue(target) == null && field.FieldType != typeof(string))
+                {
+                    // Unity's serializer holds no null for a nested object, list or array.
+                    field.SetValue(target, ReadValue(field.FieldType.IsArray || ElementType(field.FieldType) != null
+                        ? (JToken)new JArray() : new JObject(), field.FieldType, null));
+                }
             }
             return target;
         }
