@@ -153,5 +153,42 @@ namespace Tests
             App.Input("click drawPointContentNext");
             Assert.True(App.RunUntil(() => Shows("GazePointInEvaluation", "#0000FFFF") && Shows("GazePointColorButtonCircle", "normal=#0000FFE6"), 2), App.Ui());
         }
+
+        [Fact]
+        public void QuickStartStartsThePlayWhichThePanelPausesAndMarks()
+        {
+            using var server = new StubServer(BackendTests.Example, "enrolled");
+            BackendTests.Start(server);
+            Assert.True(App.RunUntil(() => Shows("quickStartStatusBtn", Blue, "\"ScenarioReady\""), 15), App.Ui());
+
+            // Job 6: the button turns blue once the name and age are filled; an empty field is underlined red.
+            Assert.True(Shows("quickStartBtn", Red));
+            App.Input("type ageInputField 30");
+            Assert.True(App.RunUntil(() => Shows("quickStartBtn", Blue) && Shows("ageInputField", "image=#FFFFFFFF"), 2));
+            App.Input("type experimentNameInputField");
+            Assert.True(App.RunUntil(() => Shows("quickStartBtn", Red) && Shows("experimentNameInputField", "image=#D63232FF"), 2));
+            App.Input("click quickStartBtn");
+            App.Run(0.2);
+            Assert.True(Shows("appStatusBtn", "\"ScenarioReady\""));
+            App.Input("type experimentNameInputField pilot");
+            Assert.True(App.RunUntil(() => Shows("quickStartBtn", Blue) && Shows("experimentNameInputField", "image=#FFFFFFFF"), 2));
+            App.Input("click quickStartBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"TimingInProgress\"") && Shows("quickStartBtn", Red), 2));
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"Play\""), 6), App.Ui());
+
+            // Job 9: the play/pause button pauses and resumes.
+            App.Input("click playAndPauseBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"Pause\""), 2));
+            App.Input("click playAndPauseBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"Play\""), 2));
+
+            // Job 12: the draw-point button steps None, right, left, both, then right on the researcher's view.
+            Enumerable.Range(0, 4).ToList().ForEach(_ => App.Input("click drawPointBtn"));
+            Assert.True(App.RunUntil(() => Shows("AdminGazePoint", "#FFAE00FF"), 2), App.Ui());
+
+            // The participant data typed in the panel reach the uploaded result.
+            Assert.True(App.RunUntil(() => server.Get("/admin/results").Contains("\"customName\":\"pilot\",\"age\":\"30\",\"gender\":\"Male\""), 15),
+                server.Get("/admin/results"));
+        }
     }
 }
