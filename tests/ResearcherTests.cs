@@ -190,5 +190,25 @@ namespace Tests
             Assert.True(App.RunUntil(() => server.Get("/admin/results").Contains("\"customName\":\"pilot\",\"age\":\"30\",\"gender\":\"Male\""), 15),
                 server.Get("/admin/results"));
         }
+
+        [Fact]
+        public void CalibrateAndEvaluateButtonsOpenTheirScenesAndToggleBack()
+        {
+            using var server = new StubServer(BackendTests.Example, "enrolled");
+            BackendTests.Start(server);
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"ScenarioReady\""), 15), App.Ui());
+
+            App.Input("click calibrateBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("Press Trigger to Start Calibration") && Shows("openCalibrationSceneBtn", Blue, "sprite=white_check")
+                && Shows("appStatusBtn", "\"CalibrationCanvasViewOn\""), 5), App.Ui());
+            App.Input("click calibrateBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"ScenarioReady\"") && !App.Ui().Contains("Press Trigger"), 2), App.Ui());
+
+            App.Input("click evaluateBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[EvaluationCanvas]") && Shows("openEvaluationSceneBtn", Blue, "sprite=white_check")
+                && Shows("appStatusBtn", "\"Evaluation\""), 5), App.Ui());
+            App.Input("click evaluateBtn");
+            Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"ScenarioReady\""), 2), App.Ui());
+        }
     }
 }
