@@ -87,6 +87,7 @@ namespace ExperimentSceneScripts.ViewModel
         {
             mediaPlayDuration = 0;
             mediaTimeSpan = 0;
+            startTime = 0;
             Singleton<MediaSeqStore>.Instance.setMediaSeq(0);
 
             // The sequence restarts at 0 here, although its field initializer is 1.

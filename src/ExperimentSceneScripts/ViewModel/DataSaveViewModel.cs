@@ -86,6 +86,7 @@ namespace ExperimentSceneScripts.ViewModel {
                 sb.AppendLine(string.Join(delimiter, output[i]));
 
             var path = PathUtils.getCsvPath();
+            Singleton<EyeDataStore>.Instance.gazeDataExist = false;
 
             try {
                 File.AppendAllText(path, sb.ToString());

@@ -157,7 +157,7 @@ namespace ExperimentSceneScripts.ViewModel
 
         private void readyViewAfterCameraRemove(bool isLoadNewScenario)
         {
-            // True means a scenario is fetched again through startGetScenario. Otherwise the
+            // True means a scenario is fetched again through startGetScenarioForce. Otherwise the
             // current data is reused through dataReady.
             if (isLoadNewScenario)
             {
@@ -167,7 +167,7 @@ namespace ExperimentSceneScripts.ViewModel
                .AddMessage("need Load new scenario")
                .AddBreadcrumb();
 
-                entrypointViewModel.startGetScenario();
+                entrypointViewModel.startGetScenarioForce();
 
                 return;
             }
