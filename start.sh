@@ -20,12 +20,14 @@ fi
 (cd "$root/stubs/server" && exec node server.js) > >(sed -u 's/^/[server] /') 2>&1 &
 server=$!
 trap 'kill "$server" 2>/dev/null || true' EXIT
-# Waits until the server answers, so the app's first request finds it.
+# Waits until the server answers, so the app's first request finds it (and stops if it exits,
+# e.g. with the port in use).
 for _ in $(seq 1 100); do
-  if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then
-    break
-  fi
   kill -0 "$server" 2>/dev/null || { echo "the stub server did not start" >&2; exit 1; }
+  if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then
+    sleep 0.2
+    kill -0 "$server" 2>/dev/null && break
+  fi
   sleep 0.1
 done
 export EXP_SERVER="http://127.0.0.1:$PORT"
