@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -109,6 +110,16 @@ namespace Host
             {
                 sb.AppendLine($"[{canvas.name}]");
                 Print(canvas.transform, sb, 1);
+            }
+            // What the headset shows: the board that plays the current media item.
+            var board = Object.FindObjectOfType<RenderBoardStore>()?.getPlayingBoard();
+            if (board != null && board.activeInHierarchy && board.transform.localPosition.z > -1000)
+            {
+                var texture = board.GetComponent<Renderer>()?.sharedMaterial?.mainTexture;
+                var player = board.transform.childCount > 1 ? board.transform.GetChild(1).GetComponent<MediaPlayer>() : null;
+                sb.AppendLine($"[headset] {board.name}" + (texture != null ? $" picture {texture.width}x{texture.height}" : "") +
+                              (player != null && player.VideoOpened ? $" video {player.Control.GetCurrentTimeMs():F0}/{player.Info.GetDurationMs():F0} ms" +
+                                                                      (player.Control.IsPlaying() ? " playing" : " paused") : ""));
             }
             return sb.ToString();
         }

@@ -81,8 +81,6 @@ namespace Tests
             Engine.Tick();
             Assert.True(App.Logged("[Sentry] event (info): Application Quit"));
             Assert.True(server.WaitFor(l => l == "updateStatus LHR-TEST0001 27 ApplicationQuit", 5));
-            // The player then ends the scene's objects.
-            Engine.Reset();
             Assert.True(server.WaitFor(l => l.StartsWith("socket disconnect main LHR-TEST0001"), 5));
         }
 

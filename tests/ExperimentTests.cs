@@ -89,56 +89,48 @@ namespace Tests
         [Fact]
         public void TheServersStartPlaysTheScenarioRecordsBothEyesAndUploadsTheResult()
         {
-            Environment.SetEnvironmentVariable("EXP_XR_MODEL", "Vive. MV");
-            try
-            {
-                using var server = new StubServer(Scenario(), "enrolled");
-                using var gaze = new SentGaze();
-                BackendTests.Start(server);
-                Assert.True(BackendTests.UiShows("Scenario is ready : Test"), App.Ui());
-                Assert.Contains("\"sent\":1", server.Post("/admin/start", "{\"testName\":\"p01\",\"age\":\"31\",\"gender\":\"female\"}"));
-                Assert.True(App.RunUntil(() => Status == ViewStatus.TimingInProgress, 5));
-                Assert.Contains("text ReadyNumberText \"3\"", App.Ui());
+            using var server = new StubServer(Scenario(), "enrolled");
+            using var gaze = new SentGaze();
+            BackendTests.Start(server);
+            Assert.True(BackendTests.UiShows("Scenario is ready : Test"), App.Ui());
+            Assert.Contains("\"sent\":1", server.Post("/admin/start", "{\"testName\":\"p01\",\"age\":\"31\",\"gender\":\"female\"}"));
+            Assert.True(App.RunUntil(() => Status == ViewStatus.TimingInProgress, 5));
+            Assert.Contains("text ReadyNumberText \"3\"", App.Ui());
 
-                // What is shown while it plays: the playing board and its picture or video.
-                var seen = new HashSet<string>();
-                Assert.True(App.RunUntil(() =>
+            // What is shown while it plays: the playing board and its picture or video.
+            var seen = new HashSet<string>();
+            Assert.True(App.RunUntil(() =>
+            {
+                var board = RenderBoardStore.Instance.getPlayingBoard();
+                if (Status == ViewStatus.Play && board != null && board.activeInHierarchy)
                 {
-                    var board = RenderBoardStore.Instance.getPlayingBoard();
-                    if (Status == ViewStatus.Play && board != null && board.activeInHierarchy)
-                    {
-                        var texture = board.GetComponent<Renderer>().sharedMaterial.mainTexture;
-                        var player = board.transform.childCount > 1 ? board.transform.GetChild(1).GetComponent<MediaPlayer>() : null;
-                        seen.Add(board.name.TrimEnd('1', '2', '3') + (texture != null ? " " + texture.width + "x" + texture.height : "") +
-                                 (player != null && player.Control.IsPlaying() ? " playing" : ""));
-                    }
-                    return App.Ui().Contains("text InfoText \"Please wait\"");
-                }, 12), App.Ui());
-                Assert.Contains("FixedImageBoard 64x36", seen);
-                Assert.Contains("VrVideoBoard playing", seen);
-                Assert.True(BackendTests.UiShows("Scenario is ready : Test"), App.Ui());
+                    var texture = board.GetComponent<Renderer>().sharedMaterial.mainTexture;
+                    var player = board.transform.childCount > 1 ? board.transform.GetChild(1).GetComponent<MediaPlayer>() : null;
+                    seen.Add(board.name.TrimEnd('1', '2', '3') + (texture != null ? " " + texture.width + "x" + texture.height : "") +
+                             (player != null && player.Control.IsPlaying() ? " playing" : ""));
+                }
+                return App.Ui().Contains("text InfoText \"Please wait\"");
+            }, 12), App.Ui());
+            Assert.Contains("FixedImageBoard 64x36", seen);
+            Assert.Contains("VrVideoBoard playing", seen);
+            Assert.True(BackendTests.UiShows("Scenario is ready : Test"), App.Ui());
 
-                var rows = ReadCsv(PathUtils.getCsvPath());
-                AssertRowsMatch(rows, gaze.Left, "Left");
-                AssertRowsMatch(rows, gaze.Right, "Right");
+            var rows = ReadCsv(PathUtils.getCsvPath());
+            AssertRowsMatch(rows, gaze.Left, "Left");
+            AssertRowsMatch(rows, gaze.Right, "Right");
 
-                var result = Result(server);
-                var metadata = result.GetProperty("metadata");
-                Assert.Equal("test", metadata.GetProperty("scenarioId").GetString());
-                Assert.Equal("p01", metadata.GetProperty("customName").GetString());
-                Assert.Equal("31", metadata.GetProperty("age").GetString());
-                Assert.Equal("female", metadata.GetProperty("gender").GetString());
-                Assert.Equal("VIVE", metadata.GetProperty("deviceName").GetString());
-                Assert.Equal("1080", metadata.GetProperty("deviceWidth").GetString());
-                Assert.Equal("TwoEyes", metadata.GetProperty("eyeType").GetString());
-                Assert.Equal("Binocular", metadata.GetProperty("eyeSelect").GetString());
-                var folder = result.GetProperty("folder").GetString();
-                Assert.Equal(File.ReadAllBytes(PathUtils.getCsvPath()), File.ReadAllBytes(Path.Combine(folder, "p01.csv")));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("EXP_XR_MODEL", null);
-            }
+            var result = Result(server);
+            var metadata = result.GetProperty("metadata");
+            Assert.Equal("test", metadata.GetProperty("scenarioId").GetString());
+            Assert.Equal("p01", metadata.GetProperty("customName").GetString());
+            Assert.Equal("31", metadata.GetProperty("age").GetString());
+            Assert.Equal("female", metadata.GetProperty("gender").GetString());
+            Assert.Equal("VIVE", metadata.GetProperty("deviceName").GetString());
+            Assert.Equal("1080", metadata.GetProperty("deviceWidth").GetString());
+            Assert.Equal("TwoEyes", metadata.GetProperty("eyeType").GetString());
+            Assert.Equal("Binocular", metadata.GetProperty("eyeSelect").GetString());
+            var folder = result.GetProperty("folder").GetString();
+            Assert.Equal(File.ReadAllBytes(PathUtils.getCsvPath()), File.ReadAllBytes(Path.Combine(folder, "p01.csv")));
         }
 
         [Fact]

@@ -478,6 +478,11 @@ namespace UnityEngine
                 {
                     Call(mb, "OnApplicationQuit");
                 }
+                // Then the player unloads everything: OnDisable and OnDestroy, as Unity does on quit.
+                foreach (var go in objects.Where(g => g.transform.parent == null).ToList())
+                {
+                    DestroyNow(go);
+                }
             }
         }
 

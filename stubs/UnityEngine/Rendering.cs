@@ -368,7 +368,7 @@ namespace UnityEngine.XR
 {
     public static class XRDevice
     {
-        public static string model => Engine.Setting("EXP_XR_MODEL", "Vive MV");
+        public static string model => Engine.Setting("EXP_XR_MODEL", "Vive. MV");
     }
 }
 
