@@ -30,19 +30,6 @@ namespace Host
             Engine.RegisterScene("EvaluationScene", EvaluationScene);
             Engine.RegisterPrefab("Circle Glass", LoadingCircle);
             Engine.RegisterPrefab("TargetCircle/TargetCircle_Eval", TargetCircle);
-            // FALLBACK until branch bd registers the camera rigs (host/ExperimentScene.cs); remove after merging bd.
-            foreach (var rig in new[] { "[CameraRig]", "[CameraRigNoTrack]" })
-            {
-                if (Resources.Load(rig) == null)
-                {
-                    Engine.RegisterPrefab(rig, () =>
-                    {
-                        var go = new GameObject(rig);
-                        Obj("Camera", go.transform, typeof(Camera)).tag = "MainCamera";
-                        return go;
-                    });
-                }
-            }
         }
 
         /// <summary>
