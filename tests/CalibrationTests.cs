@@ -98,9 +98,12 @@ namespace Tests
             }
             Assert.True(App.RunUntil(() => Find("MappingPoints") == null, 2), App.Ui());
 
-            // The experiment button starts the experiment scene anew.
+            // The experiment button starts the experiment scene anew, whose statuses reach the server.
+            int Reports() => server.Output.Count(l => l.EndsWith(" NoScenarioAssigned"));
+            var reports = Reports();
             App.Input("click openExperimentSceneBtn");
             Assert.True(App.RunUntil(() => Scenes() == "ExperimentScene,ResearcherScene" && Current("openExperimentSceneBtn"), 3), Scenes());
+            Assert.True(App.RunUntil(() => Reports() > reports, 10), string.Join("\n", server.Output));
         }
 
         [Fact]

@@ -28,8 +28,15 @@ namespace Socket.Quobject.SocketIoClientDotNet.Client
             // the caller's On(EVENT_CONNECT), which then never hears of it.
             opts.AutoConnect = false;
             var socket = Sio.IO.Socket(uri, opts);
-            UnityEngine.Engine.Post(() => socket.Connect());
-            return new Socket(socket);
+            var wrapper = new Socket(socket);
+            UnityEngine.Engine.Post(() =>
+            {
+                if (!wrapper.closed)
+                {
+                    socket.Connect();
+                }
+            });
+            return wrapper;
         }
     }
 }

@@ -20,6 +20,8 @@ namespace Socket.Quobject.SocketIoClientDotNet.Client
 
         private readonly Sio.Socket socket;
         private int timeouts;
+        // Set by Disconnect: the socket is done, and what the package still raises is dropped.
+        internal bool closed;
 
         internal Socket(Sio.Socket socket)
         {
@@ -42,6 +44,10 @@ namespace Socket.Quobject.SocketIoClientDotNet.Client
             bool connectError = eventName == EVENT_CONNECT_ERROR;
             socket.On(eventName, (object arg) =>
             {
+                if (closed)
+                {
+                    return;
+                }
                 if (connectError && IsTimeout(arg) && timeouts <= SilentTimeouts)
                 {
                     return;
@@ -66,9 +72,12 @@ namespace Socket.Quobject.SocketIoClientDotNet.Client
             return this;
         }
 
+        /// <summary>Fires the disconnect handlers, then ends the connection for good: no reconnection.</summary>
         public Socket Disconnect()
         {
             socket.Disconnect();
+            closed = true;
+            socket.Io().Close();
             return this;
         }
 

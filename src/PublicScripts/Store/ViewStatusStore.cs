@@ -41,8 +41,9 @@ namespace PublicScripts.Store
 				}).AddTo(this.gameObject);
 			
 			// Unlike the breadcrumb stream this one has no DistinctUntilChanged, so the socket is
-			// told of every assignment, including the initial DummyStatus and repeats.
-			this.status.Subscribe(s => socketHandler.updateStatus(s)).AddTo(this.gameObject);
+			// told of every assignment, including the initial DummyStatus and repeats. A restarted
+			// experiment scene brings a new SocketHandler, which is looked up again (none while it is away).
+			this.status.Subscribe(s => (socketHandler = socketHandler ? socketHandler : this.findGameObject<SocketHandler>())?.updateStatus(s)).AddTo(this.gameObject);
 		}
 
 		public void setStatus(ViewStatus s) => this.status.Value = s;
