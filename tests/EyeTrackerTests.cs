@@ -47,6 +47,13 @@ namespace Tests
                 }
                 var plugin = Live<GazePluginClientStore>();
                 Assert.Equal((left, right), (Current(plugin.leftGazeStramingAsObservable()), Current(plugin.rightGazeStramingAsObservable())));
+                if (type == EyeType.TwoEyes)
+                {
+                    // A later report (the FPS checker's) does not change the eye type.
+                    plugin.onStreaming(true, false);
+                    App.Run(0.5);
+                    Assert.Equal(EyeType.TwoEyes, eyeData.getEyeType());
+                }
             }
         }
 
