@@ -77,6 +77,9 @@ namespace Tests
             using var server = new StubServer(Example, "enrolled");
             Start(server);
             Assert.True(UiShows("Scenario is ready : Example"));
+            // A status emitted before the socket connects is sent once it does; quitting before
+            // that would lose it, in Unity as here.
+            Assert.True(server.WaitFor(l => l == "updateStatus LHR-TEST0001 7 ScenarioReady", 10));
             App.Input("quit");
             Engine.Tick();
             Assert.True(App.Logged("[Sentry] event (info): Application Quit"));
