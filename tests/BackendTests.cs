@@ -83,7 +83,7 @@ namespace Tests
             App.Input("quit");
             Engine.Tick();
             Assert.True(App.Logged("[Sentry] event (info): Application Quit"));
-            Assert.True(server.WaitFor(l => l == "updateStatus LHR-TEST0001 27 ApplicationQuit", 5));
+            Assert.True(server.WaitFor(l => l == "updateStatus LHR-TEST0001 27 ApplicationQuit", 5), string.Join("\n", server.Output) + "\n--- app ---\n" + string.Join("\n", App.Log));
             Assert.True(server.WaitFor(l => l.StartsWith("socket disconnect main LHR-TEST0001"), 5));
         }
 

@@ -96,9 +96,24 @@ namespace Tests
 
         public string Get(string path) => http.GetStringAsync(Url + path).Result;
 
-        /// <summary>A researcher call: POST with a JSON body; returns the answer's text.</summary>
-        public string Post(string path, string json = "{}") =>
-            http.PostAsync(Url + path, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+        /// <summary>
+        /// A researcher call: POST with a JSON body; returns the answer's text. A command that the server hands on over a device's socket waits
+        /// (without running frames) until that socket is connected, since one sent before is lost.
+        /// </summary>
+        public string Post(string path, string json = "{}")
+        {
+            var kind = path == "/admin/enroll" ? "enroll" : path is "/admin/start" or "/admin/scenario" or "/admin/pause" or "/admin/resume" ? "main" : null;
+            if (kind != null)
+            {
+                SpinWait.SpinUntil(() =>
+                {
+                    var lines = Output;
+                    Thread.Sleep(20);
+                    return lines.Count(l => l.StartsWith($"socket connect {kind} ")) > lines.Count(l => l.StartsWith($"socket disconnect {kind} "));
+                }, 10000);
+            }
+            return http.PostAsync(Url + path, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+        }
 
         public void Dispose()
         {

@@ -11,6 +11,7 @@ const path = require('path');
 const crypto = require('crypto');
 const busboy = require('busboy');
 const { Server } = require('socket.io');
+const parser = require('socket.io-parser');
 
 const PORT = Number(process.env.PORT || 5080);
 const ENROLL_TTL_MS = Number(process.env.ENROLL_TTL_MS || 120000);
@@ -370,11 +371,26 @@ const server = http.createServer((req, res) => {
 
 // ---- Socket.IO: the app's client speaks Engine.IO v3, so allowEIO3 ----
 
+// The app's client ends with a disconnect that carries a payload ("1/socket,{}"), which socket.io 4
+// refuses by closing the connection; and socket.io 4 hands an event on two ticks after decoding it,
+// so a disconnect read with it would drop the events just before it (ApplicationQuit). A disconnect
+// is decoded without its payload, once those events are handled.
+class Decoder extends parser.Decoder {
+  add(obj) {
+    if (typeof obj === 'string' && obj.startsWith('1')) {
+      setImmediate(() => super.add(obj.replace(/^1(\/[^,]*)?.*$/s, '1$1')));
+    } else {
+      super.add(obj);
+    }
+  }
+}
+
 // The device is known only by the session cookie of the handshake. A handshake without a live one
 // is refused with HTTP 403, which the app's client reports as connect_error. (SocketIoClientDotNet
 // 1.0.5 sends its Cookies option on the websocket transport only, not on polling requests.)
 const io = new Server(server, {
   allowEIO3: true,
+  parser: { Encoder: parser.Encoder, Decoder },
   allowRequest: (req, callback) => {
     const ok = !!sessionOf(req.headers.cookie);
     if (!ok) console.log(`socket refused: no session (Cookie: ${req.headers.cookie || 'none'})`);
