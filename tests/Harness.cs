@@ -80,12 +80,14 @@ namespace Tests
         }
 
         /// <summary>Waits (without running frames) until the server prints a matching line.</summary>
-        public bool WaitFor(Func<string, bool> match, double seconds)
+        public bool WaitFor(Func<string, bool> match, double seconds) => Until(() => Output.Any(match), seconds);
+
+        private static bool Until(Func<bool> condition, double seconds)
         {
             var limit = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < limit)
             {
-                if (Output.Any(match))
+                if (condition())
                 {
                     return true;
                 }
@@ -97,20 +99,20 @@ namespace Tests
         public string Get(string path) => http.GetStringAsync(Url + path).Result;
 
         /// <summary>
-        /// A researcher call: POST with a JSON body; returns the answer's text. A command that the server hands on over a device's socket waits
-        /// (without running frames) until that socket is connected, since one sent before is lost.
+        /// A researcher call: POST with a JSON body; returns the answer's text. A command that the
+        /// server hands on over a device's socket waits (without running frames) until that socket
+        /// is connected, since one sent before is lost.
         /// </summary>
         public string Post(string path, string json = "{}")
         {
             var kind = path == "/admin/enroll" ? "enroll" : path is "/admin/start" or "/admin/scenario" or "/admin/pause" or "/admin/resume" ? "main" : null;
             if (kind != null)
             {
-                SpinWait.SpinUntil(() =>
+                Until(() =>
                 {
                     var lines = Output;
-                    Thread.Sleep(20);
                     return lines.Count(l => l.StartsWith($"socket connect {kind} ")) > lines.Count(l => l.StartsWith($"socket disconnect {kind} "));
-                }, 10000);
+                }, 10);
             }
             return http.PostAsync(Url + path, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
         }
