@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using ExperimentSceneScripts.View;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -120,6 +121,13 @@ namespace Host
                 sb.AppendLine($"[headset] {board.name}" + (texture != null ? $" picture {texture.width}x{texture.height}" : "") +
                               (player != null && player.VideoOpened ? $" video {player.Control.GetCurrentTimeMs():F0}/{player.Info.GetDurationMs():F0} ms" +
                                                                       (player.Control.IsPlaying() ? " playing" : " paused") : ""));
+            }
+            // The participant's gaze marker, while the draw-point mode shows it in the scenario.
+            var marker = Object.FindObjectOfType<DrawPointView>()?.gazePointInScenario;
+            if (marker != null && marker.activeInHierarchy)
+            {
+                var p = marker.transform.position;
+                sb.AppendLine(FormattableString.Invariant($"[headset] marker {marker.name} at ({p.x:F1}, {p.y:F1}, {p.z:F1})"));
             }
             return sb.ToString();
         }

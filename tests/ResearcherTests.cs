@@ -183,7 +183,11 @@ namespace Tests
             Assert.True(App.RunUntil(() => Shows("appStatusBtn", "\"Play\""), 2));
 
             // Job 12: the draw-point button steps None, right, left, both, then right on the researcher's view.
-            Enumerable.Range(0, 4).ToList().ForEach(_ => App.Input("click drawPointBtn"));
+            // The participant's marker is printed only in an in-scenario mode.
+            Assert.DoesNotContain("[headset] marker GazePointInScenario at", App.Ui());
+            App.Input("click drawPointBtn");
+            Assert.True(App.RunUntil(() => App.Ui().Contains("[headset] marker GazePointInScenario at"), 2), App.Ui());
+            Enumerable.Range(0, 3).ToList().ForEach(_ => App.Input("click drawPointBtn"));
             Assert.True(App.RunUntil(() => Shows("AdminGazePoint", "#FFAE00FF"), 2), App.Ui());
 
             // The participant data typed in the panel reach the uploaded result.
