@@ -18,7 +18,7 @@ public class AuthenticationManager : MonoBehaviourWrapper {
     private WinGazeReceiver winGazeReceiver;
 
     private const int cStartNumber = 3;
-    private int startNumber;
+    private int startNumber = cStartNumber;
     private bool startTestFlag;
     private float startNumberTime;
 

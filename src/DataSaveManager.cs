@@ -69,15 +69,15 @@ public abstract class DataSaveManager : MonoBehaviourWrapper {
             catch (IOException e) {
                 SentryManager.sendError($"[Utils][writeCsvBody] Exception",
                     $"Exception:{e}");
-                // The buffer is cleared whether or not the write succeeded, so a failed batch is
-                // dropped, not retried.
-                data.Clear();
+                // A failed batch stays buffered for the next write, and a failed flush is not
+                // reported as finished.
+                return;
             }
 
             data.Clear();
         }
 
-        // The flush flag is set even when the final write failed or there were no rows left.
+        // The flush flag is set once the final rows are written, or when there were none left.
         if (isFlush) {
             if (Params.isBuildInUnityEditor)
                 Debug.Log("flush flag true");

@@ -171,6 +171,7 @@ public class HttpManager : PublicScripts.MonoBehaviourWrapper {
                 }
                 catch (Exception e) {
                     SentryManager.sendError("[HttpManager][httpEnrollDevice] Exception", "Exception:" + e);
+                    entrypointViewModel.errorMsg("Error_Http_httpEnrollDevice");
                 }
             }
         }
@@ -259,6 +260,8 @@ public class HttpManager : PublicScripts.MonoBehaviourWrapper {
             }
             catch (IOException e) {
                 SentryManager.sendError("[HttpManager][httpDownloadScenario] Exception", "Exception:" + e);
+                entrypointViewModel.errorMsg("Error_Http_httpdownloadScenario");
+                yield break;
             }
 
             if (seq == totalSeq - 1) {

@@ -55,10 +55,12 @@ public class SocketHandler : PublicScripts.MonoBehaviourWrapper
 	}
 
 	/// <summary>
-	/// Disconnects both sockets so they do not outlive this object.
+	/// Disconnects both sockets so they do not outlive this object, as a planned disconnect.
 	/// </summary>
 	private void OnDestroy()
 	{
+		isEnrollSocketControledDestroy = true;
+		isSocketControledDestroy = true;
 		if (enrollSocket != null)
 		{
 			enrollSocket.Disconnect();

@@ -135,8 +135,10 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
             .AddMessage("Video Play")
             .AddBreadcrumb();
         
-        // Expects a player to be set; none is checked here.
-        mediaPlayer.Control.Play();
+        // Ignored while no player is set; addVideoPlayer has logged the missing one.
+        if (mediaPlayer != null) {
+            mediaPlayer.Control.Play();
+        }
     }
 
     public void Pause(GameObject board) {
@@ -155,7 +157,9 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
             .AddMessage("Video Pause")
             .AddBreadcrumb();
         
-        mediaPlayer.Control.Pause();
+        if (mediaPlayer != null) {
+            mediaPlayer.Control.Pause();
+        }
     }
     
     public void Stop(GameObject board) {
@@ -174,7 +178,9 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
             .AddMessage("Video Stop")
             .AddBreadcrumb();
         
-        mediaPlayer.Control.Stop();
+        if (mediaPlayer != null) {
+            mediaPlayer.Control.Stop();
+        }
     }
 
     public void OpenVideoFromFile(string videoUrl, GameObject board) {
@@ -212,20 +218,19 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
             .AddMessage("Seek Video")
             .AddBreadcrumb();
         
-        mediaPlayer.Control.Seek(targetTime);
+        if (mediaPlayer != null) {
+            mediaPlayer.Control.Seek(targetTime);
+        }
     }
 
     /// <summary>
-    /// Divides milliseconds by frames per second, so the result is not a frame count: 2000 ms at 30
-    /// fps gives 66.
+    /// The frame index at the current time: 2000 ms at 30 fps gives 60.
     /// </summary>
     public int getVideoFrame2() {
         if (mediaPlayer != null) {
             var currentMs = mediaPlayer.Control.GetCurrentTimeMs();
             var currFrameRateMs = getVideoFrameRate2();
-            // With no frame rate reported this divides by 0, and flooring that value does not give
-            // a usable index.
-            return Mathf.FloorToInt(currentMs / currFrameRateMs);
+            return Mathf.FloorToInt(currentMs * currFrameRateMs / 1000f);
         }
         
         return -1;
@@ -235,8 +240,8 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
         if (mediaPlayer != null) {
             var endMs = mediaPlayer.Info.GetDurationMs();
             var currFrameRateMs = getVideoFrameRate2();
-            // Same ms-over-fps division as getVideoFrame2.
-            return Mathf.FloorToInt(endMs / currFrameRateMs);
+            // Same seconds-times-fps as getVideoFrame2.
+            return Mathf.FloorToInt(endMs * currFrameRateMs / 1000f);
         }
         
         return -1;
@@ -249,7 +254,7 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
             return mediaPlayer.Info.GetVideoFrameRate();
         }
             
-        // 0 means no player; callers dividing by it must check first.
+        // 0 means no player.
         return 0f;
     }
 

@@ -115,8 +115,9 @@ public class WinGazeReceiverOneEye : WinGazeReceiver
 
     void Update()
     {
-        // While both eyes report, this receiver stops refreshing the pose and stops the activity
-        // countdown.
+        // While both eyes report, this receiver stops refreshing the pose; the activity countdown
+        // runs on, so the flags clear once an eye stops reporting.
+        eyeTrackingDetectingCheck();
         if (useBothEyes()) return;
         
         // Pose is cached per frame so each sample records the head pose of the latest frame.
@@ -129,7 +130,6 @@ public class WinGazeReceiverOneEye : WinGazeReceiver
         {
             Debug.Log("camera null");
         }
-        eyeTrackingDetectingCheck();
     }
 
     void onLeftRawGaze(bool found, float gaze_x, float gaze_y, float pupil_size, float angle,

@@ -174,6 +174,9 @@ namespace Tests
             Assert.Equal("ExperimentScene,ResearcherScene", Scenes());
             Assert.Equal(1, MediaSeqStore.Instance.getMediaSeq());
             Assert.True(App.RunUntil(() => server.Output.Any(l => l.Contains("POST /api/v1/exp-result/ 200")), 10));
+            // Gaze time stops while the calibration pauses the experiment, so the second picture is recorded too.
+            var scenes = File.ReadLines(ExperimentSceneScripts.Utils.PathUtils.getCsvPath()).Skip(1).Select(l => l.Split(',')[2]);
+            Assert.Equal(new[] { "one", "two" }, scenes.Distinct());
         }
 
         /// <summary>A scenario of two one-second pictures; the second asks for a calibration when useCalibration.</summary>

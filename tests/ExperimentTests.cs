@@ -188,9 +188,9 @@ namespace Tests
             Assert.InRange(VideoPlayerStore.Instance.getCurrentVideoTime(), paused, paused + 300);
             Assert.True(BackendTests.UiShows("Scenario is ready : Video", 10), App.Ui());
 
-            // Gaze time runs on through the pause, so the rows leave a gap of its length.
+            // Gaze time stops with the video, so the rows leave no gap for the pause.
             var times = ReadCsv(PathUtils.getCsvPath()).Select(r => double.Parse(r["Time"], CultureInfo.InvariantCulture)).ToList();
-            Assert.InRange(times.Zip(times.Skip(1), (a, b) => b - a).Max(), 550, 1500);
+            Assert.InRange(times.Zip(times.Skip(1), (a, b) => b - a).Max(), 0, 150);
         }
 
         [Fact]

@@ -68,6 +68,12 @@ namespace Tests
             Assert.True(App.RunUntil(() => Shows("externalGroupRemoveBtn", "image=#FFFFFFFF sprite=white_x"), 2));
             App.Input("exit externalButtonGroup");
             Assert.True(App.RunUntil(() => Row("externalGroupRemoveBtn") == "", 2));
+            // Leaving and coming back at once: the button stays.
+            App.Input("enter externalButtonGroup");
+            App.Input("exit externalButtonGroup");
+            App.Input("enter externalButtonGroup");
+            App.Run(0.6);
+            Assert.True(Shows("externalGroupRemoveBtn", "image=#FFFFFFFF"), App.Ui());
 
             // The remove button hides the overlay and shows it again; un-exporting takes one off.
             App.Input("enter externalButtonGroup");

@@ -184,6 +184,7 @@ namespace ExperimentSceneScripts
         public void enrollExpiredViewControl()
         {
             ViewStatusStore.Instance.setStatus(ViewStatus.EnrollExpired);
+            enrollTimeCalculatorFlag = false;
             setInfoText(regenerate_key);
             setKeyText(register_key + "Expired");
             setTimeText(time_left + " 0 : 00");

@@ -13,10 +13,10 @@ namespace ExperimentSceneScripts
         public static List<BaseInputHandler> instances = new List<BaseInputHandler>();
 
         /// <summary>
-        /// Input "Up" events are reset each rendered frame, so polling in FixedUpdate can miss or
-        /// repeat a click depending on the fixed step rate.
+        /// Input "Up" events are reset each rendered frame, so they are polled once per rendered
+        /// frame, in LateUpdate.
         /// </summary>
-        protected void FixedUpdate()
+        protected void LateUpdate()
         {
 
             if (Input.GetMouseButtonUp(0))

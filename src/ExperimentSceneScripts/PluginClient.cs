@@ -57,6 +57,7 @@ namespace ExperimentSceneScripts
         {
             this.isLeftStreaming = isLeftStreaming;
             this.isRightStreaming = isRightStreaming;
+            isStreaming = isLeftStreaming | isRightStreaming;
 
             // A stream-status report resets both timers to now, restarting the timeout window.
             lastLeftStreamReceivedTime = getCurrTimeMilliseconds();
@@ -103,8 +104,7 @@ namespace ExperimentSceneScripts
 
         private void streamingCheck(double lastReceivedTime, Action<bool> gazetrackingBtn)
         {
-            // isStreaming is never set in this class, so the timeout branch only runs if it
-            // becomes true.
+            // The timeout runs once a stream-status report has said a camera streams.
             if (isStreaming)
             {
                 bool isTimeout = getCurrTimeMilliseconds() - lastReceivedTime > streamCheckTime;

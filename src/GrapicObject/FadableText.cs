@@ -26,7 +26,7 @@ namespace GrapicObject
 
         private Vector3 initial_scale;
 
-        private float showing_time;
+        private float showing_time = SHOWING_CONTINUE;
 
         private float showing_start_time;
 

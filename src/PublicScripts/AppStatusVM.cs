@@ -50,6 +50,11 @@ namespace PublicScripts {
         /// Starts true so the first remove-button click hides the overlay.
         /// </summary>
         private bool externalBtnAppearFlag = true;
+        /// <summary>
+        /// The remove button's running fade; a new fade stops it, so the latest one alone sets
+        /// the alpha and the button's activity.
+        /// </summary>
+        private System.IDisposable removeBtnFade;
 
         private void Awake() {
             initGameObject();
@@ -623,10 +628,8 @@ namespace PublicScripts {
 
         private void animFadeInAtBtn(Button btn) {
             int count = 1;
-            // This subscription is not tied to the GameObject and ends only through Take, so a
-            // fade-in and fade-out started close together both run and write alpha on the same
-            // frames; the later-started one wins each frame.
-            this.UpdateAsObservable()
+            removeBtnFade?.Dispose();
+            removeBtnFade = this.UpdateAsObservable()
                 .Take(30)
                 .Select(_ => count++)
                 .Subscribe(c => {
@@ -642,7 +645,8 @@ namespace PublicScripts {
             int count = 20;
             // Fade-out uses twenty frames while fade-in uses thirty, so the button disappears
             // faster than it appears.
-            this.UpdateAsObservable()
+            removeBtnFade?.Dispose();
+            removeBtnFade = this.UpdateAsObservable()
                 .Take(20)
                 .Select(_ => count--)
                 .Subscribe(c => {

@@ -117,10 +117,13 @@ namespace PublicScripts {
                       vcCalibrationClient = VCCalibrationClient.getInstance();
                       int index = vcCalibrationClient.getCurrentCalibrationIndex();
                       if (slotNumber.Equals(index) == false) {
-                          // Advancing one option is relied on to reach the current index; a single
-                          // step matches only if the current slot is the next option.
-                          calibrationResultOption.GetComponent<VRUiKits.Utils.OptionsManager>()
-                            .NextOption();
+                          // Steps through the options until the current index shows, or back to
+                          // the first slot shown when no option is that index.
+                          Text slotLabel = resultSlotContent.GetComponentInChildren<Text>();
+                          do {
+                              calibrationResultOption.GetComponent<VRUiKits.Utils.OptionsManager>()
+                                .NextOption();
+                          } while (slotLabel.text != index.ToString() && slotLabel.text != slotText);
                       }
                   }
               })

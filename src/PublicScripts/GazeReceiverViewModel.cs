@@ -273,7 +273,7 @@ namespace PublicScripts {
                           gatherLeftEyeData();
                       }
                   }
-              });
+              }).AddTo(this.gameObject);
 
             Singleton<GazeReceiverStore>.Instance.rightGazeStream.Where(_ => Singleton<EyeDataStore>.Instance.isOneEye())
               .Subscribe(rightGazeInput => {
@@ -290,7 +290,7 @@ namespace PublicScripts {
                           gatherRightEyeData();
                       }
                   }
-              });
+              }).AddTo(this.gameObject);
 
             //양안을 사용하는 경우 : 시선 정보가 들어왔을 때 바로 갱신하는 것이 아니라 
             // 양안의 데이터가 모두 들어왔을 때 설정하는 방식으로 되어있다.
@@ -314,7 +314,7 @@ namespace PublicScripts {
                       leftEyeList.Add(leftGazeInput);
                       gatherTwoEyeData();
                   }
-              });
+              }).AddTo(this.gameObject);
 
             Singleton<GazeReceiverStore>.Instance.rightGazeStream.Where(_ => Singleton<EyeDataStore>.Instance.isTwoEyes())
               .Subscribe(rightGazeInput => {
@@ -332,7 +332,7 @@ namespace PublicScripts {
                       rightEyeList.Add(rightGazeInput);
                       gatherTwoEyeData();
                   }
-              });
+              }).AddTo(this.gameObject);
         }
     }
 }

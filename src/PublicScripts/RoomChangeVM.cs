@@ -201,7 +201,7 @@ namespace PublicScripts
                     CalibrationResultVM calibrationResultVM = findGameObject<CalibrationResultVM>();
                     // No CalibrationResultVM in the scene means nothing to clear.
                     if(calibrationResultVM != null){ calibrationResultVM.setCalibrationResultBtnFlag(false); }
-                });
+                }).AddTo(this.gameObject);
         }
     }
 }

@@ -34,9 +34,9 @@ namespace CalibrationSceneScripts.ViewModel
 
         /// <summary>
         /// Mouse button and R both act as the trigger; Escape quits. Key-up is polled in
-        /// FixedUpdate, so a release between physics steps can be missed.
+        /// LateUpdate, once per rendered frame, so each release is handled once.
         /// </summary>
-        protected void FixedUpdate()
+        protected void LateUpdate()
         {
             if (Input.GetKeyUp(KeyCode.Mouse0))
             {

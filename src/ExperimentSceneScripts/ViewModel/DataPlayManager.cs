@@ -1086,8 +1086,8 @@ namespace ExperimentSceneScripts.ViewModel
         }
 
         /// <summary>
-        /// Same as the two-eye version, but the Save branch has no upper bound on the time. Every
-        /// sample with a time of 0 or more is stored.
+        /// Same as the two-eye version: while saving, a sample is stored only if its time lies
+        /// within the current media.
         /// </summary>
         public void saveOneEyeGazeInput(Vector2 gaze, GazeInput info)
         {
@@ -1096,7 +1096,7 @@ namespace ExperimentSceneScripts.ViewModel
             if (saveStatus == DataSaveStatus.Save)
             {
                 var saveFoundData = getOneEyeSaveData(gaze, info);
-                if (timegap >= 0)
+                if (timegap >= 0 && timegap < this.mediaTimeSpan)
                 {
                     this.dataSaveManager.save(saveFoundData);
                     gazePointSeq++;

@@ -536,12 +536,15 @@ namespace ExperimentSceneScripts.ViewModel
             }
 
             this.recoverTime = 0;
+            // Cleared so that the play or resume after the pause bases gaze time on the played
+            // duration again.
+            this.startTime = 0;
         }
 
         private void setStartTime()
         {
-            // The start time is set only once, while it is still within 1 of zero. Later plays and
-            // resumes keep the original epoch, so gaze times stay continuous across pauses.
+            // The start time is set while it is within 1 of zero: at the first play, and at the play
+            // or resume after a pause, so gaze time counts played time only.
             if (Math.Abs(this.startTime) > 1) return;
             DateTime origin = new DateTime(1970, 1, 1);
             TimeSpan diff = DateTime.UtcNow - origin;
@@ -704,9 +707,8 @@ namespace ExperimentSceneScripts.ViewModel
             if (this.saveStatus == DataSaveStatus.Save)
             {
                 var data = this.getOneEyeSaveData(gaze, info);
-                // Unlike the two-eye path, there is no upper bound against mediaTimeSpan here. Any
-                // point at or after the start is stored.
-                if (gazeTime >= 0)
+                // As in the two-eye path, only points inside the scenes rendered so far are stored.
+                if (gazeTime >= 0 && gazeTime < this.mediaTimeSpan)
                 {
                     this.dataSaveViewModel.save(data);
                     gazePointSeq++;

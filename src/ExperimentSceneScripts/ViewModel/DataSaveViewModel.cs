@@ -58,15 +58,15 @@ namespace ExperimentSceneScripts.ViewModel {
                 }
                 catch (IOException ex) {
                     SentryManager.sendError("[Utils][writeCsvBody] Exception", "Exception:" + ex);
-                    data.Clear();
+                    // A failed batch stays buffered for the next write, and a failed flush is not
+                    // reported as finished.
+                    return;
                 }
 
-                // The buffer is cleared even when the write failed, so those rows are dropped, not
-                // retried.
                 data.Clear();
             }
 
-            // The flush flag is raised whether or not the write succeeded.
+            // The flush flag is raised once the final rows are written.
             if (isFlush) {
                 if (Params.isBuildInUnityEditor) Debug.Log("flush flag true");
                 Singleton<EyeDataStore>.Instance.flushFlag = true;

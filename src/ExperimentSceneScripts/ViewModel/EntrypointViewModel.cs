@@ -492,14 +492,15 @@ namespace ExperimentSceneScripts.ViewModel
         private void enrollExpiredViewControl()
         {
             ViewStatusStore.Instance.setStatus(ViewStatus.EnrollExpired);
+            enrollTimeCalculatorFlag = false;
             
             mainThreadNotify("SET_CANVAS_ENTRYPOINT",true);
             mainThreadNotify("SET_CANVAS_DATA_PLAY",false);
             mainThreadNotify("SET_CANVAS_DATA_SEND",false);
             mainThreadNotify("SET_MSG_INFO_TEXT_ENTRYPOINT",regenerate_key);
             mainThreadNotify("SET_MSG_KEY_TEXT_ENTRYPOINT","Register key : Expired");
-            // Shows a fixed zero time together with the expired key, since the countdown has
-            // already stopped.
+            // Shows a fixed zero time together with the expired key; the countdown is stopped
+            // above.
             mainThreadNotify("SET_MSG_TIME_TEXT_ENTRYPOINT","Time left\u00a0:\u00a0 0 : 00");
             mainThreadNotify("SET_ACTIVE_INFO_TEXT_ENTRYPOINT",true);
             mainThreadNotify("SET_ACTIVE_KEY_TEXT_ENTRYPOINT",true);
@@ -582,14 +583,14 @@ namespace ExperimentSceneScripts.ViewModel
                 .Subscribe(_ =>
                 {
                     setErrorMsg("Eyetracking is being checked");
-                });
+                }).AddTo(this.gameObject);
 
             ViewStatusStore.Instance.status
                 .Where(status => status.Equals(ViewStatus.ScenarioReady))
                 .Subscribe(_ =>
                 {
                     setErrorMsg("");
-                });
+                }).AddTo(this.gameObject);
         }
         
         /// <summary>

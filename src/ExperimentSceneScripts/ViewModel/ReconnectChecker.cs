@@ -276,8 +276,8 @@ namespace ExperimentSceneScripts.ViewModel
             {
                 normalFpsCount = 0;
                 normalFpsFlag = false;
-                // Each flag passed here is true for a camera that is running low.
-                GazePluginClientStore.Instance.onStreaming(leftFPS.Equals(FpsStatus.LowFPS), rightFPS.Equals(FpsStatus.LowFPS));
+                // Each flag passed here is true for a camera that is not running low.
+                GazePluginClientStore.Instance.onStreaming(!leftFPS.Equals(FpsStatus.LowFPS), !rightFPS.Equals(FpsStatus.LowFPS));
                 leftFpsStatus.RemoveAt(0);
                 rightFpsStatus.RemoveAt(0);
                 return;

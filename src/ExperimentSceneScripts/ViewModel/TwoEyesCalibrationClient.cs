@@ -84,7 +84,7 @@ namespace ExperimentSceneScripts.ViewModel
         {
             // Nothing is processed until both eyes have reported; with only one new point the
             // flags stay set until the other arrives.
-            if (is_new_left_calibration || is_new_right_calibration)
+            if (is_new_left_calibration && is_new_right_calibration)
             {
                 var left_calibration_point = new Vector2(0f, 0f);
                 var start_move = false;
@@ -99,9 +99,8 @@ namespace ExperimentSceneScripts.ViewModel
                     {
                         left_calibration_point = left_calibration;
 
-                        // Step 0 is not possible here, because both callbacks increment the step
-                        // before setting the flag; the start_move branch only runs if the steps
-                        // are reset elsewhere.
+                        // startCalibration sets both steps to -1, so the first point from both
+                        // eyes arrives here as step 0 and is placed directly.
                         if (left_calibration_step == 0 && right_calibration_step == 0)
                         {
                             start_move = true;

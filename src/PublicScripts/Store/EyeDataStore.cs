@@ -11,7 +11,7 @@ namespace PublicScripts.Store
     /// </summary>
     public class EyeDataStore : Singleton<EyeDataStore>
     {
-        private ReactiveProperty<EyeType> eyeType;
+        private ReactiveProperty<EyeType> eyeType = new ReactiveProperty<EyeType>(EyeType.Default);
         private EyeSelect activeEye;
         
         
@@ -57,15 +57,10 @@ namespace PublicScripts.Store
 
         public IObservable<EyeType> eyeTypeAsObservable
         {
-            // Lazily created with Default, so subscribers attached before setEyeType see Default
-            // first.
+            // Starts at Default, so subscribers attached before setEyeType see Default first.
             get { return eyeType ??= new ReactiveProperty<EyeType>(EyeType.Default); }
         }
         
-        /// <summary>
-        /// Returns null if eyeTypeAsObservable has not been read yet, since only that getter
-        /// creates the property.
-        /// </summary>
         public ReactiveProperty<EyeType> getEyeTypeReactive()
         {
             return eyeType;
@@ -78,7 +73,6 @@ namespace PublicScripts.Store
 
         public void setEyeType(EyeType type)
         {
-            // Throws if eyeType has never been created through eyeTypeAsObservable.
             eyeType.Value = type;
         }
 
