@@ -229,8 +229,8 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
     public int getVideoFrame2() {
         if (mediaPlayer != null) {
             var currentMs = mediaPlayer.Control.GetCurrentTimeMs();
-            var currFrameRateMs = getVideoFrameRate2();
-            return Mathf.FloorToInt(currentMs * currFrameRateMs / 1000f);
+            var frameRate = getVideoFrameRate2();
+            return Mathf.FloorToInt(currentMs * frameRate / 1000f);
         }
         
         return -1;
@@ -239,9 +239,9 @@ public class VideoPlayerStore : Singleton<VideoPlayerStore> {
     public int getVideoLastFrame2() {
         if (mediaPlayer != null) {
             var endMs = mediaPlayer.Info.GetDurationMs();
-            var currFrameRateMs = getVideoFrameRate2();
+            var frameRate = getVideoFrameRate2();
             // Same seconds-times-fps as getVideoFrame2.
-            return Mathf.FloorToInt(endMs * currFrameRateMs / 1000f);
+            return Mathf.FloorToInt(endMs * frameRate / 1000f);
         }
         
         return -1;
