@@ -70,13 +70,13 @@ public class DataSendParamStore : Singleton<DataSendParamStore>
     {
         if (deviceName == "VIVE")
         {
-            deviceWidth = 1080.0f;
-            deviceHeight = 1200.0f;
+            deviceWidth = PublicScripts.Utils.Params.VIVE_WIDTH_PER_EYE;
+            deviceHeight = PublicScripts.Utils.Params.VIVE_HEIGHT_PER_EYE;
         }
         else if (deviceName == "VIVE_PRO")
         {
-            deviceWidth = 1440.0f;
-            deviceHeight = 1600.0f;
+            deviceWidth = PublicScripts.Utils.Params.VIVERPO_WIDTH_PER_EYE;
+            deviceHeight = PublicScripts.Utils.Params.VIVEPRO_HEIGHT_PER_EYE;
         }
     }
     /// <summary>
