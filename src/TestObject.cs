@@ -30,11 +30,11 @@ public class TestObject : ViewModel {
         // All keys below work only in editor builds.
         if (Params.isBuildInUnityEditor) {
             if (Input.GetKeyDown(KeyCode.V)) {
-                vvvvv();
+                subscribeRightGazeActiveLog();
             }
 
             if (Input.GetKeyDown(KeyCode.B)) {
-                bbbbb();
+                toggleDataPlayCanvas();
             }
 
             if (Input.GetKeyDown(KeyCode.N)) {
@@ -59,7 +59,7 @@ public class TestObject : ViewModel {
         }
     } 
 
-    private void vvvvv() {
+    private void subscribeRightGazeActiveLog() {
         // Each press adds another subscription that is never disposed, so later true values log
         // once for every press made.
         isRightGazeActive.Where(active => active).Subscribe(active => {
@@ -67,7 +67,7 @@ public class TestObject : ViewModel {
         });
     }
 
-    private void bbbbb() {
+    private void toggleDataPlayCanvas() {
         var currentStatus = DataPlayCanvas.gameObject.activeSelf;
         // Asks for the data-play canvas to take the opposite of its current visibility.
         mainThreadNotify("SET_CANVAS_DATA_PLAY", !currentStatus);
@@ -77,7 +77,7 @@ public class TestObject : ViewModel {
         Debug.Log("nnnnn");
     }
 
-    private void test1(String experimentHost) {
+    private void quickStart(String experimentHost) {
         // Test name is a month-day hour-minute stamp followed by the given host text.
         var paramVo = new ScenarioStartData {
             testName = DateTime.Now.ToString("MMdd_HHmm") + experimentHost, 
@@ -95,7 +95,7 @@ public class TestObject : ViewModel {
         }
     }
 
-    private void asd() {
+    private void placeGazeSpheresOnGrid() {
         // Builds an 11 by 11 grid of offsets from -0.5 to 0.5 in steps of 0.1, 121 points in all.
         var list = new List<Vector2>();
            list.Add(new Vector2( -0.5f, -0.5f));
@@ -220,13 +220,13 @@ public class TestObject : ViewModel {
             list.Add(new Vector2( 0.5f, 0.4f));
             list.Add(new Vector2( 0.5f, 0.5f));
            
-           foreach (var vv in list) {
+           foreach (var offset in list) {
                // Each offset tilts the forward ray, e.g. (0.5, 0, 1) points right of centre; a
                // sphere is placed at every hit.
-               if (Physics.Raycast(new Ray(ViveCameraStore.Instance.getPosition(), ViveCameraStore.Instance.getTransformDirection(new Vector3(vv.x, vv.y, 1f) * 200)), out var t)) {     
+               if (Physics.Raycast(new Ray(ViveCameraStore.Instance.getPosition(), ViveCameraStore.Instance.getTransformDirection(new Vector3(offset.x, offset.y, 1f) * 200)), out var hit)) {     
                    // Needs a GazeSphere prefab under a Resources folder.
                    var gaze = Instantiate(Resources.Load("GazeSphere")) as GameObject;
-                   gaze.transform.localPosition = new Vector3(t.point.x, t.point.y, t.point.z); 
+                   gaze.transform.localPosition = new Vector3(hit.point.x, hit.point.y, hit.point.z); 
                    gaze.SetActive(true);
                }
            }
