@@ -196,8 +196,8 @@ namespace PublicScripts {
             }
         }
 
-        private void debugLogFloatArray(float[] values, string val) {
-            var builder = new StringBuilder($"{val} : ");
+        private void debugLogFloatArray(float[] values, string label) {
+            var builder = new StringBuilder($"{label} : ");
             foreach (var value in values) {
                 builder.Append($"{value} ");
             }

@@ -38,7 +38,7 @@ namespace PublicScripts.Store {
          */
         public IObservable<Unit> bothCalibrationCallbackInitStreamAsObservable
             => rightCalibrationCallbackInitStreamAsObservable().Zip(leftCalibrationCallbackInitStreamAsObservable(),
-                (a1, b1) => Unit.Default
+                (right, left) => Unit.Default
             );
     }
 }

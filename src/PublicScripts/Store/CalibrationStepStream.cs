@@ -91,9 +91,9 @@ namespace PublicScripts.Store
                     }
                     // Two-eye mode reports the midpoint of both eyes, e.g. (100,200) and (300,400)
                     // give (200,300).
-                    var a =(t.Item1.Item2 + t.Item2.Item2) / 2f;
+                    var midpoint =(t.Item1.Item2 + t.Item2.Item2) / 2f;
 
-                    Singleton<CalibrationStartStream>.Instance.CalibrationStartStreamAsObservable().OnNext(a);
+                    Singleton<CalibrationStartStream>.Instance.CalibrationStartStreamAsObservable().OnNext(midpoint);
                 }).AddTo(gameObject);
         }
 
@@ -133,8 +133,8 @@ namespace PublicScripts.Store
                 {
                     // Averaged the same way as the start point, so two-eye progress uses the
                     // midpoint of both eyes.
-                    var a =(t.Item1.Item2 + t.Item2.Item2) / 2f;
-                    Singleton<CalibrationingStream>.Instance.CalibrationingStreamAsObservable().OnNext(a);
+                    var midpoint =(t.Item1.Item2 + t.Item2.Item2) / 2f;
+                    Singleton<CalibrationingStream>.Instance.CalibrationingStreamAsObservable().OnNext(midpoint);
                 }).AddTo(gameObject);
         }
 
