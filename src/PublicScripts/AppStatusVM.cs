@@ -637,7 +637,7 @@ namespace PublicScripts {
                     Color originColor = img.color;
                     // Alpha steps 1/30 up to 30/30 over thirty frames, about half a second at 60
                     // fps; the RGB channels are kept from the current colour.
-                    img.color = new Color(originColor.r, originColor.g, originColor.b, (float)c / 30f);
+                    img.color = new Color(originColor.r, originColor.g, originColor.b, c / 30f);
                 });
         }
 
@@ -655,7 +655,7 @@ namespace PublicScripts {
                     // Alpha steps 20/20 down to 1/20 over twenty frames, so on the last frame the
                     // button is still slightly visible (alpha 0.05) and is then hidden by the
                     // deactivation below rather than reaching zero.
-                    img.color = new Color(originColor.r, originColor.g, originColor.b, (float)c / 20f);
+                    img.color = new Color(originColor.r, originColor.g, originColor.b, c / 20f);
                     // The button passed in is faded, but the button deactivated is always
                     // externalGroupRemoveBtn, which is the only caller's argument.
                     if (c == 1) {
