@@ -41,8 +41,7 @@ namespace PublicScripts
         private void setCurrentDateAtExperimentName()
         {
             // The default name comes from the current time, for example "03.07_14:05_experiment".
-            var result = DateTime.Now.ToString("MM.dd_HH:mm") + "_experiment";
-            experimentNameInputField.text = result;
+            experimentNameInputField.text = DateTime.Now.ToString("MM.dd_HH:mm") + "_experiment";
         }
 
         public void onExperimentNameValueChanged()
