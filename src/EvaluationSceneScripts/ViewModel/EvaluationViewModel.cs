@@ -82,20 +82,20 @@ namespace EvaluationSceneScripts.ViewModel
 				yield return null;
 			}
 			
-			float RootTwo = 1f / Mathf.Sqrt(2f);
+			float inverseRootTwo = 1f / Mathf.Sqrt(2f);
 
 			// Nine positions, the center and eight around a unit circle, in row order from
 			// bottom-left; diagonals use 1/√2 so all outer ones lie at distance 1.
 			float[,] coords = {
-				{-RootTwo, -RootTwo},
+				{-inverseRootTwo, -inverseRootTwo},
 				{0f, -1f},
-				{RootTwo, -RootTwo},
+				{inverseRootTwo, -inverseRootTwo},
 				{-1f, 0f},
 				{0f, 0f},
 				{1f, 0f},
-				{-RootTwo, RootTwo},
+				{-inverseRootTwo, inverseRootTwo},
 				{0f, 1f},
-				{RootTwo, RootTwo}
+				{inverseRootTwo, inverseRootTwo}
 			};
 
 			// Assumes at least nine circles were found; fewer would throw here.
