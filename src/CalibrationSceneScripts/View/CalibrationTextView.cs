@@ -122,11 +122,11 @@ namespace CalibrationSceneScripts.View
             infoText.setFadeFinishedCallback(ShowStartMessage, ShowLogo);
         }
 
-        void setMsgAndResetInfoText(string msg, int timeMs){
+        void setMsgAndResetInfoText(string msg, int seconds){
             if(infoText == null){
                 return;
             }
-            infoText.ShowMessageAndReset(msg, timeMs);
+            infoText.ShowMessageAndReset(msg, seconds);
         }
 
         public override void initViewModel(){

@@ -281,9 +281,9 @@ namespace CalibrationSceneScripts.ViewModel
             ViewStatusStore.Instance.setStatus(ViewStatus.Calibrationing);
         }
 
-        protected void ShowMessageAndReset( string message, int timeMs )
+        protected void ShowMessageAndReset( string message, int seconds )
         {
-            mainThreadNotify("SET_MSG_AND_RESET_INFO_TEXT_CALIBRATION", message, timeMs);
+            mainThreadNotify("SET_MSG_AND_RESET_INFO_TEXT_CALIBRATION", message, seconds);
         }
     }
 }
