@@ -18,14 +18,14 @@ namespace CalibrationSceneScripts
         {
             // Both the one-eye and two-eye signals lead to the same canvas state; the eye-specific
             // view models filter on eye type themselves.
-            var _ = EyeDataStore.Instance
+            EyeDataStore.Instance
                 .IsEyeTypeOneEyeObservable()
                 .Subscribe(_ =>
                 {
                     ViewStatusStore.Instance.setStatus(ViewStatus.CalibrationCanvasViewOn);
                 })
                 .AddTo(gameObject);
-            _ = EyeDataStore.Instance
+            EyeDataStore.Instance
                 .IsEyeTypeTwoEyesObservable()
                 .Subscribe(_ =>
                 {

@@ -27,8 +27,7 @@ namespace CalibrationSceneScripts.ViewModel
         {
             // Take(1) limits each side to reacting once per subscription, and only when that eye
             // alone is active and the calibration canvas is shown.
-            var _ =
-                CalibrationCallbackInitStream.Instance.leftCalibrationCallbackInitStreamAsObservable().Take(1)
+            CalibrationCallbackInitStream.Instance.leftCalibrationCallbackInitStreamAsObservable().Take(1)
                 .Where(_ => EyeDataStore.Instance.isOnlyLeftEyeActive())
                 .Where(_ => ViewStatusStore.Instance.isCalibrationCanvasViewOn())
                 .Subscribe(_ =>
@@ -38,8 +37,7 @@ namespace CalibrationSceneScripts.ViewModel
                     setActiveLoadingCircle(false);
                     removeInfoTextFadeOutCallback();
                 }).AddTo(gameObject);
-            var __ =
-                CalibrationCallbackInitStream.Instance.rightCalibrationCallbackInitStreamAsObservable().Take(1)
+            CalibrationCallbackInitStream.Instance.rightCalibrationCallbackInitStreamAsObservable().Take(1)
                 .Where(_ => EyeDataStore.Instance.isOnlyRightEyeActive())
                 .Where(_ => ViewStatusStore.Instance.isCalibrationCanvasViewOn())
                 .Subscribe(_ =>
@@ -54,7 +52,7 @@ namespace CalibrationSceneScripts.ViewModel
         {
             // The first point is placed directly without animation, and its collection is
             // requested immediately.
-            var _ = CalibrationStartStream.Instance.CalibrationStartStreamAsObservable().Subscribe( calibrationPoint =>
+            CalibrationStartStream.Instance.CalibrationStartStreamAsObservable().Subscribe( calibrationPoint =>
             {
                 setPositionCalibrationPoint(calibrationPoint);
                 vcCalibrationClient.collectNextCalibrationPoint();
@@ -65,7 +63,7 @@ namespace CalibrationSceneScripts.ViewModel
         {
             // Later points move with an animation; collection of the next point follows from the
             // move-finished callback.
-            var _ = CalibrationingStream.Instance.CalibrationingStreamAsObservable().Subscribe( calibrationPoint =>
+            CalibrationingStream.Instance.CalibrationingStreamAsObservable().Subscribe( calibrationPoint =>
             {
                 setCallbackAndMove(calibrationPoint);
             }).AddTo(gameObject);
@@ -75,21 +73,21 @@ namespace CalibrationSceneScripts.ViewModel
         {
             // The start type picks the next status: the admin button and the start build go to
             // EvaluationReady, while the calibration mode goes to CalibrationFinished.
-            var _ = CalibrationFinishedStream.Instance.CalibrationFinishedStreamAsObservable()
+            CalibrationFinishedStream.Instance.CalibrationFinishedStreamAsObservable()
                 .Where(_ => CalibrationStartTypeStore.Instance.isAdminBtn())
                 .Subscribe(_ =>
             {
                 ViewStatusStore.Instance.setStatus(ViewStatus.EvaluationReady);
             }).AddTo(gameObject);
 
-            var __ = CalibrationFinishedStream.Instance.CalibrationFinishedStreamAsObservable()
+            CalibrationFinishedStream.Instance.CalibrationFinishedStreamAsObservable()
                 .Where(_ => CalibrationStartTypeStore.Instance.isUseCalibration())
                 .Subscribe(_ =>
             {
                 ViewStatusStore.Instance.setStatus(ViewStatus.CalibrationFinished);
             }).AddTo(gameObject);
 
-            var ___ = CalibrationFinishedStream.Instance.CalibrationFinishedStreamAsObservable()
+            CalibrationFinishedStream.Instance.CalibrationFinishedStreamAsObservable()
                 .Where(_ => CalibrationStartTypeStore.Instance.isCalibrationStartBuild())
                 .Subscribe(_ =>
             {
@@ -99,7 +97,7 @@ namespace CalibrationSceneScripts.ViewModel
 
         private void setRxRightCalibrationProgress()
         {
-            var _ = CalibrationProgressStream.Instance.rightCalibrationProgressAsObservable().Subscribe( progress =>
+            CalibrationProgressStream.Instance.rightCalibrationProgressAsObservable().Subscribe( progress =>
             {
                 setCalibrationPointColor(progress);
             }).AddTo(gameObject);
@@ -107,7 +105,7 @@ namespace CalibrationSceneScripts.ViewModel
 
         private void setRxLeftCalibrationProgress()
         {
-            var _ = CalibrationProgressStream.Instance.leftCalibrationProgressAsObservable().Subscribe( progress =>
+            CalibrationProgressStream.Instance.leftCalibrationProgressAsObservable().Subscribe( progress =>
             {
                 setCalibrationPointColor(progress);
             }).AddTo(gameObject);
@@ -335,7 +333,7 @@ namespace CalibrationSceneScripts.ViewModel
 
         private void initCalibrationCanvasViewOnRx()
         {
-            var _ = ViewStatusStore.Instance.status
+            ViewStatusStore.Instance.status
                 .Where(s => s.Equals(ViewStatus.CalibrationCanvasViewOn))
                 .Where(_ => EyeDataStore.Instance.isOneEye())
                 .ObserveOnMainThread()
@@ -361,7 +359,7 @@ namespace CalibrationSceneScripts.ViewModel
         /// </summary>
         private void initEvaluationViewOnRx()
         {
-            var _ = ViewStatusStore.Instance.status
+            ViewStatusStore.Instance.status
                 .Where(status => status.Equals(ViewStatus.EvaluationReady))
                 .Where(_ => EyeDataStore.Instance.isOneEye())
                 .Subscribe(_ =>
@@ -378,7 +376,7 @@ namespace CalibrationSceneScripts.ViewModel
 
         private void initCalibratioFinishedOnRx()
         {
-            var _ = ViewStatusStore.Instance.status
+            ViewStatusStore.Instance.status
                 .Where(status => status.Equals(ViewStatus.CalibrationFinished))
                 .Where(_ => EyeDataStore.Instance.isOneEye())
                 .Subscribe(_ =>
@@ -403,7 +401,7 @@ namespace CalibrationSceneScripts.ViewModel
         /// </summary>
         private void initScenarioReadyViewOnRx()
         {
-            var _ = ViewStatusStore.Instance.status
+            ViewStatusStore.Instance.status
                 .Where(status => status.Equals(ViewStatus.ScenarioReady))
                 .Where(_ => EyeDataStore.Instance.isOneEye())
                 .Subscribe(_ =>
