@@ -116,9 +116,7 @@ namespace EvaluationSceneScripts
 				filter_weight = 0.5f;
 			}
 			// Calculate the filtered point
-			Vector2 filtered_pos = (current - past) * filter_weight + past;
-		
-			return filtered_pos;
+			return (current - past) * filter_weight + past;
 		}
 		
 		

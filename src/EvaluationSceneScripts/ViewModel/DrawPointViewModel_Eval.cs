@@ -115,8 +115,7 @@ namespace EvaluationSceneScripts.ViewModel
 				.ObserveOnMainThread()
 				.Subscribe(_ =>
 				{
-					var pos = GazeReceiverStore.Instance.getGazePosition();
-					this.mainThreadNotify("SET_POSITION_GAZE_POINT_IN_EVALUATION",pos);
+					this.mainThreadNotify("SET_POSITION_GAZE_POINT_IN_EVALUATION",GazeReceiverStore.Instance.getGazePosition());
 				})
 				.AddTo(this.gameObject);
 				
