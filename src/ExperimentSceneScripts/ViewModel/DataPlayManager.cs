@@ -699,10 +699,10 @@ namespace ExperimentSceneScripts.ViewModel
             // Pausing sets saveStatus to Stop, so no gaze data is saved during calibration.
             experimentPause();
             
-            var isDone = calibrationClient.startCalibration();
+            var isCalibrationStarted = calibrationClient.startCalibration();
             // If calibration cannot start, an error is reported and the switch continues without
             // it.
-            if (isDone)
+            if (isCalibrationStarted)
             {
                 while (calibrationClient.isDoingCalibration())
                 {
@@ -754,9 +754,9 @@ namespace ExperimentSceneScripts.ViewModel
         {
             // FirstOrDefault plus Replay and Connect capture the first signal even if it was sent
             // before the coroutine starts waiting.
-            var cancellation = renderListener.FirstOrDefault().Replay();
-            cancellation.Connect();
-            yield return cancellation.StartAsCoroutine();
+            var renderListenerReplay = renderListener.FirstOrDefault().Replay();
+            renderListenerReplay.Connect();
+            yield return renderListenerReplay.StartAsCoroutine();
             firstChainRender();
         }
 
@@ -781,9 +781,9 @@ namespace ExperimentSceneScripts.ViewModel
          */
         IEnumerator waitCameraRemoveAndRender(int seq, Subject<Unit> cameraRemoveListener)
         {
-            var cancellation = cameraRemoveListener.FirstOrDefault().Replay();
-            cancellation.Connect();
-            yield return cancellation.StartAsCoroutine();
+            var cameraRemoveListenerReplay = cameraRemoveListener.FirstOrDefault().Replay();
+            cameraRemoveListenerReplay.Connect();
+            yield return cameraRemoveListenerReplay.StartAsCoroutine();
             // With a single media there is nothing to preload, so the preparing step is skipped.
             var renderPreCallback = (MediaDataUtil.getMediaListCount() == 1
                 ? null
@@ -804,8 +804,8 @@ namespace ExperimentSceneScripts.ViewModel
         /// </summary>
         IEnumerator playCalibration(Subject<Unit> renderListener)
         {
-            var isDone = calibrationClient.startCalibration();
-            if (isDone)
+            var isCalibrationStarted = calibrationClient.startCalibration();
+            if (isCalibrationStarted)
             {
                 while (calibrationClient.isDoingCalibration())
                 {
@@ -1184,7 +1184,7 @@ namespace ExperimentSceneScripts.ViewModel
         /// <summary>
         /// Compares against the sum of all media times, not the current media's end.
         /// </summary>
-        private bool isGazeTimeExceedTotalTime(double frame_time)
+        private bool isGazeTimeExceedTotalTime(double gazeTime)
         {
             var totalPlayTime = 0f;
             for (int nIndex = 0; nIndex < MediaDataUtil.getMediaListCount(); nIndex++)
@@ -1192,7 +1192,7 @@ namespace ExperimentSceneScripts.ViewModel
                 totalPlayTime += MediaDataUtil.getMedia(nIndex).time;
             }
             
-            return (frame_time > totalPlayTime);
+            return (gazeTime > totalPlayTime);
         }
 
         /**
