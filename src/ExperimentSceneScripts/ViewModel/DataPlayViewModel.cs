@@ -762,24 +762,24 @@ namespace ExperimentSceneScripts.ViewModel
         {
             // If the list is empty, this returns the empty string. If the time lies beyond the
             // last scene, it returns the last scene's id.
-            string prevSceneId = "";
+            string sceneId = "";
             float currentGazeTime = (float) gazeTime;
             float virtualCurrentMediaTime = 0;
             float virtualLastMediaTIme = 0;
             for (int i = 0; i < MediaDataUtil.getMediaListCount(); i++)
             {
                 virtualLastMediaTIme += MediaDataUtil.getMedia(i).time;
-                prevSceneId = MediaDataUtil.getMedia(i).sceneId;
+                sceneId = MediaDataUtil.getMedia(i).sceneId;
                 //gazepoint는 실제 시간보다 일찍 오는 경우가 있다. 그걸 방지하기위해.
                 if (currentGazeTime >= virtualCurrentMediaTime && currentGazeTime <= virtualLastMediaTIme)
                 {
-                    return prevSceneId;
+                    return sceneId;
                 }
 
                 virtualCurrentMediaTime += MediaDataUtil.getMedia(i).time;
             }
 
-            return prevSceneId;
+            return sceneId;
         }
 
         /// <summary>
@@ -794,11 +794,11 @@ namespace ExperimentSceneScripts.ViewModel
             return (frame_time - this.startTime - this.fixedHardwareLatency);
         }
         
-        private bool isGazeTimeExceedTotalTime(double frame_time)
+        private bool isGazeTimeExceedTotalTime(double gazeTime)
         {
             float totalMediaTIme = 0;
             for (int i = 0; i < MediaDataUtil.getMediaListCount(); i++) totalMediaTIme += MediaDataUtil.getMedia(i).time;
-            return frame_time > totalMediaTIme;
+            return gazeTime > totalMediaTIme;
         }
 
         public bool isDataSaveStatus()
