@@ -785,10 +785,7 @@ namespace ExperimentSceneScripts.ViewModel
             cameraRemoveListenerReplay.Connect();
             yield return cameraRemoveListenerReplay.StartAsCoroutine();
             // With a single media there is nothing to preload, so the preparing step is skipped.
-            var renderPreCallback = (MediaDataUtil.getMediaListCount() == 1
-                ? null
-                : preRenderCallback);
-            this.renderAfterCameraRemove(seq, renderPreCallback);
+            this.renderAfterCameraRemove(seq, MediaDataUtil.getMediaListCount() == 1 ? null : preRenderCallback);
             this.isNextMediaRendering = false;
         }
         
