@@ -199,8 +199,8 @@ namespace ExperimentSceneScripts.ViewModel
             {
                 // Viewport coordinates run 0 to 1. Subtracting 0.5 centres them, so the middle of
                 // the view (0.5, 0.5) becomes (0, 0).
-                var _p = Camera.main.WorldToViewportPoint(hit.point, Camera.main.stereoActiveEye);
-                return new Vector2(_p.x - 0.5f, _p.y - 0.5f);
+                var viewportPoint = Camera.main.WorldToViewportPoint(hit.point, Camera.main.stereoActiveEye);
+                return new Vector2(viewportPoint.x - 0.5f, viewportPoint.y - 0.5f);
             }
 
             // A miss gives (0, 0, 0), which in these centred coordinates puts the icon at the view

@@ -138,18 +138,18 @@ namespace ExperimentSceneScripts.ViewModel
                 if (isPointMoved)
                 {
                     isPointMoved = false;
-                    Vector2 filteredPoint1 = new Vector2(0f, 0f);
+                    Vector2 filteredPoint = new Vector2(0f, 0f);
 
                     if (last_selected_circle != null)
                     {
-                        filteredPoint1 = last_selected_circle.GetFilteredPoint(pastPosition, pos);
+                        filteredPoint = last_selected_circle.GetFilteredPoint(pastPosition, pos);
                         // The selected circle stays locked until SetPosition rejects the scaled
                         // point; after that the next moved sample searches all circles again.
-                        if (!last_selected_circle.SetPosition(filteredPoint1 * 4))
+                        if (!last_selected_circle.SetPosition(filteredPoint * 4))
                         {
                             last_selected_circle = null;
                         }
-                        calibrationClient.setGazePointPosition(filteredPoint1);
+                        calibrationClient.setGazePointPosition(filteredPoint);
                     }
                     else
                     {
@@ -159,9 +159,9 @@ namespace ExperimentSceneScripts.ViewModel
                             // array order decides between circles that overlap.
                             if (circle.SetPosition(pos * 4))
                             {
-                                filteredPoint1 = circle.GetFilteredPoint(pastPosition, pos);
+                                filteredPoint = circle.GetFilteredPoint(pastPosition, pos);
                                 last_selected_circle = circle;
-                                calibrationClient.setGazePointPosition(filteredPoint1);
+                                calibrationClient.setGazePointPosition(filteredPoint);
                                 break;
                             }
                         }
