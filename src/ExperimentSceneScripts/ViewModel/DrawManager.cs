@@ -301,7 +301,7 @@ namespace ExperimentSceneScripts.ViewModel
                 if (sceneType.Equals("sphere"))
                 {
                     // ローカル座標系に変換
-                    var dir = gazeSphere.transform.InverseTransformDirection(hitPoint.x/200 * 2, hitPoint.y/200 * 2, hitPoint.z/200 * 2);
+                    var dir = gazeSphere.transform.InverseTransformDirection(hitPoint.x/GlobalDefine.SCENE_RADIUS * 2, hitPoint.y/GlobalDefine.SCENE_RADIUS * 2, hitPoint.z/GlobalDefine.SCENE_RADIUS * 2);
                     // positionの変更
                     gazeSphere.transform.localPosition -= dir;
                 }
