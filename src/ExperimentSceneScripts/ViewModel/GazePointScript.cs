@@ -24,10 +24,8 @@ namespace ExperimentSceneScripts.ViewModel
             // ColorUtils.COLOR_ORANGE), so the marker is not white by default.
             if (currentColor.r.Equals(1f))
             {
-                currentColor = fcp.color;
                 if (currentColor.g.Equals(1f))
                 {
-                    currentColor = fcp.color;
                     if (currentColor.b.Equals(1f))
                     {
                         fcp.color = new Color(1.000f, 0.682f, 0.000f);
