@@ -52,11 +52,11 @@ namespace ExperimentSceneScripts.Utils
         
         public static string getUniquePath()
         {
-            string var = Singleton<DataSendParamStore>.Instance.getScenarioId();
-            if (var != null)
+            string scenarioId = Singleton<DataSendParamStore>.Instance.getScenarioId();
+            if (scenarioId != null)
             {
                 // For example, scenario "abc" maps to <persistentDataPath>/TestData1/abc.
-                return persistentDataPath + "/TestData1/" + var;
+                return persistentDataPath + "/TestData1/" + scenarioId;
             }
             SentryManager.sendError("[Utils][getUniquePath] ScenarioKey is null", null);
             return null;
