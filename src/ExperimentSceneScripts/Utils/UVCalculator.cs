@@ -33,15 +33,15 @@ namespace ExperimentSceneScripts.Utils
                 new Vector3(eulerAngles.x, eulerAngles.y + 90f, eulerAngles.z);
             // Gaze is offset by 0.5, so it is centre-origin and (0,0) means the middle of the
             // viewport.
-            var gazePoint = subCamera.ViewportPointToRay(gaze+new Vector2(0.5f, 0.5f));
+            var gazeRay = subCamera.ViewportPointToRay(gaze+new Vector2(0.5f, 0.5f));
             // The ray origin is moved 300 units out and the direction reversed. This casts back in
             // from outside, so a sphere seen from inside, with front-face colliders, can still be
             // hit.
-            gazePoint.origin = gazePoint.GetPoint(300f);
-            gazePoint.direction = -gazePoint.direction;
+            gazeRay.origin = gazeRay.GetPoint(300f);
+            gazeRay.direction = -gazeRay.direction;
 
             RaycastHit rch;
-            if (Physics.Raycast(gazePoint, out rch))
+            if (Physics.Raycast(gazeRay, out rch))
             {
                 var dir = rch.point.normalized;
                 // This is the equirectangular mapping from the hit's direction from the world
