@@ -91,9 +91,7 @@ namespace ExperimentSceneScripts
             {
                 filter_weight = 0.5f;
             }
-            Vector2 filtered_point = (current - past) * filter_weight + past;
-
-            return filtered_point;
+            return (current - past) * filter_weight + past;
         }
 
         public void StartAnimating()

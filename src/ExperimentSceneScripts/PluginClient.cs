@@ -132,8 +132,7 @@ namespace ExperimentSceneScripts
         {
             // Unix epoch, rounded up to whole milliseconds.
             DateTime baseDateTime = new DateTime(1970, 1, 1);
-            double nCurrentTime = Math.Ceiling((DateTime.UtcNow - baseDateTime).TotalMilliseconds);
-            return nCurrentTime;
+            return Math.Ceiling((DateTime.UtcNow - baseDateTime).TotalMilliseconds);
         }
     }
 }
