@@ -83,11 +83,11 @@ namespace GrapicObject
         /// Both delegates are registered so that the start message and the logo come back once the
         /// fade finishes.
         /// </summary>
-        public void ShowMessageAndReset(string message, float timeMs)
+        public void ShowMessageAndReset(string message, float seconds)
         {
             SetFadeOutFinishedCallback(start_message_del);
             SetFadeOutFinishedCallback(show_logo_del);
-            ShowTextShortTime(message, timeMs);
+            ShowTextShortTime(message, seconds);
         }
 
         public void UnFadeOut()
@@ -128,13 +128,12 @@ namespace GrapicObject
             }
         }
 
-        public void ShowTextShortTime(string text_show, float time_millis)
+        public void ShowTextShortTime(string text_show, float seconds)
         {
             SetMsg(text_show);
             SetVisible();
-            // Compared against Time.time, which counts seconds, so the value is used as seconds
-            // despite the name.
-            showing_time = time_millis;
+            // Compared against Time.time, which counts seconds.
+            showing_time = seconds;
             showing_start_time = Time.time;
         }
 
