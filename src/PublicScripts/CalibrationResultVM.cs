@@ -120,9 +120,9 @@ namespace PublicScripts {
                           // Steps through the options until the current index shows, or back to
                           // the first slot shown when no option is that index.
                           Text slotLabel = resultSlotContent.GetComponentInChildren<Text>();
+                          var optionsManager = calibrationResultOption.GetComponent<VRUiKits.Utils.OptionsManager>();
                           do {
-                              calibrationResultOption.GetComponent<VRUiKits.Utils.OptionsManager>()
-                                .NextOption();
+                              optionsManager.NextOption();
                           } while (slotLabel.text != index.ToString() && slotLabel.text != slotText);
                       }
                   }

@@ -58,7 +58,7 @@ namespace PublicScripts.Store
         public IObservable<EyeType> eyeTypeAsObservable
         {
             // Starts at Default, so subscribers attached before setEyeType see Default first.
-            get { return eyeType ??= new ReactiveProperty<EyeType>(EyeType.Default); }
+            get { return eyeType; }
         }
         
         public ReactiveProperty<EyeType> getEyeTypeReactive()
